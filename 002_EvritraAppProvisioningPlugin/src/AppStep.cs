@@ -1,0 +1,10 @@
+using Evritra.Common.Utilities;
+
+namespace Evritra.AppProvisioningPlugin
+{
+    public enum AppStep
+    {
+        DOWNLOAD,
+        INSTALL,
+    }
+}

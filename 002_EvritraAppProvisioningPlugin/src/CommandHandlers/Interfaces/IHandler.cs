@@ -1,0 +1,7 @@
+namespace Evritra.AppProvisioningPlugin.CommandHandlers.Interfaces
+{
+    public interface IHandler
+    {
+        string HandleCommand(string data);
+    }
+}

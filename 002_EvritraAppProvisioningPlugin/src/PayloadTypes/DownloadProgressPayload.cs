@@ -1,0 +1,35 @@
+using Evritra.AppProvisioningPlugin.PayloadTypes.ParametersTypes;
+using Newtonsoft.Json;
+using System;
+
+namespace Evritra.AppProvisioningPlugin.PayloadTypes
+{
+    public class DownloadProgressPayload : BasePayload<DownloadProgressParameters>
+    {
+        /// <summary>
+        /// Builds a progress report from live values; CustDeviceDate is stamped from the current
+        /// UTC time.
+        /// </summary>
+        public DownloadProgressPayload(int downloadStatus, string deviceId, string filename, string l1FruPn, string moduleFruPn, int progress, string message = "")
+        {
+            Type = "downloadProgress";
+            Parameters = new DownloadProgressParameters
+            {
+                Action = downloadStatus,
+                CustDeviceDate = DateTime.UtcNow.ToString("yyyy-MM-ddThh:mm:ss-ff:ff"),
+                DeviceId = deviceId,
+                FileName = filename,
+                L1FruPn = l1FruPn,
+                ModuleFruPn = moduleFruPn,
+                Message = message,
+                Progress = progress
+            };
+        }
+
+        public DownloadProgressPayload(string parametersJson)
+        {
+            Type = "downloadProgress";
+            Parameters = JsonConvert.DeserializeObject<DownloadProgressParameters>(parametersJson);
+        }
+    }
+}

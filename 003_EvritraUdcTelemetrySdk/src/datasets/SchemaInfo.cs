@@ -1,0 +1,41 @@
+using Newtonsoft.Json;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Evritra.Udc.TelemetrySdk.datasets
+{
+	/// <summary>
+	/// Schema version plus extension pairs.
+	/// </summary>
+	public class SchemaInfo
+	{
+        public string DatasetSchemaVersion { get; set; }
+        public Dictionary<string, string> ExtensionKeyvalue { get; set; }
+
+        /// <summary>
+        /// Extension pairs are compared in enumeration order. Two nulls are equal, and null never
+        /// equals an empty map.
+        /// </summary>
+        public override bool Equals(object obj)
+        {
+            var info = obj as SchemaInfo;
+            return info != null &&
+                   DatasetSchemaVersion == info.DatasetSchemaVersion &&
+                   (ExtensionKeyvalue == info.ExtensionKeyvalue ||
+                    (ExtensionKeyvalue != null && info.ExtensionKeyvalue != null &&
+                     ExtensionKeyvalue.SequenceEqual(info.ExtensionKeyvalue)));
+        }
+
+        /// <summary>
+        /// The map adds the hash of the dictionary object itself, not of its entries.
+        /// </summary>
+        public override int GetHashCode()
+        {
+            var hashCode = -1195198266;
+            hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(DatasetSchemaVersion);
+            hashCode = hashCode * -1521134295 + EqualityComparer<Dictionary<string, string>>.Default.GetHashCode(ExtensionKeyvalue);
+            return hashCode;
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace CalnoNia.CommandHandlers.Interfaces
+{
+    /// <summary>
+    /// Takes raw command data and returns the reply text.
+    /// </summary>
+    public interface IHandler
+    {
+        string HandleCommand(string data);
+    }
+}
