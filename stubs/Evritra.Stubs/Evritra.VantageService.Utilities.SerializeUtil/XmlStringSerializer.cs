@@ -1,0 +1,24 @@
+// Stand-in for the host service's utility library: the XML writing of serializable objects.
+using System.IO;
+using System.Xml.Serialization;
+
+namespace Evritra.VantageService.Utilities.SerializeUtil
+{
+    /// <summary>
+    /// Writes objects to XML strings.
+    /// </summary>
+    public static class XmlStringSerializer
+    {
+        /// <summary>
+        /// Serializes an object by its runtime type into an XML string.
+        /// </summary>
+        public static string Serialize(object value)
+        {
+            using (var writer = new StringWriter())
+            {
+                new XmlSerializer(value.GetType()).Serialize(writer, value);
+                return writer.ToString();
+            }
+        }
+    }
+}
