@@ -836,7 +836,7 @@ namespace CalnoNia.EvritraOOBE
 
 					GC.Collect();
 					GC.WaitForPendingFinalizers();
-					PluginState.GetInstance().LogMessage(TraceLevel.Info, string.Format("xml_oobeinfo was unloaded successfuly. [{0}]", xml_oobeinfo));
+					PluginState.GetInstance().LogMessage(LogLevel.INFO, string.Format("xml_oobeinfo was unloaded successfuly. [{0}]", xml_oobeinfo));
 				}
 				else
 				{
@@ -981,7 +981,7 @@ namespace CalnoNia.EvritraOOBE
 					}
 				}
 				xmlNode = null;
-				PluginState.GetInstance().LogMessage(TraceLevel.Info, string.Format("xmlist was unloaded successfuly. [{0}]", xmlNode));
+				PluginState.GetInstance().LogMessage(LogLevel.INFO, string.Format("xmlist was unloaded successfuly. [{0}]", xmlNode));
 
 				if (string.IsNullOrEmpty(strname) || string.IsNullOrEmpty(strvalue))
 				{
@@ -1086,7 +1086,7 @@ namespace CalnoNia.EvritraOOBE
 
 					GC.Collect();
 					GC.WaitForPendingFinalizers();
-					PluginState.GetInstance().LogMessage(TraceLevel.Info, string.Format("xmlist was unloaded successfuly. [{0}]", customerInfoList));
+					PluginState.GetInstance().LogMessage(LogLevel.INFO, string.Format("xmlist was unloaded successfuly. [{0}]", customerInfoList));
 				}
 				else
 				{

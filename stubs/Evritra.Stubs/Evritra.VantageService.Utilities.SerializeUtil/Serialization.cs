@@ -1,4 +1,4 @@
-// Stand-in for the host service's utility library: the XML reading of serializable types.
+// Stand-in for the host service's utility library: the XML reading and JSON writing of serializable types.
 using System.IO;
 using System.Xml.Serialization;
 
@@ -19,5 +19,10 @@ namespace Evritra.VantageService.Utilities.SerializeUtil
                 return (T)new XmlSerializer(typeof(T)).Deserialize(reader);
             }
         }
+
+        /// <summary>
+        /// The object as JSON.
+        /// </summary>
+        public string ToJson() => Newtonsoft.Json.JsonConvert.SerializeObject(this);
     }
 }

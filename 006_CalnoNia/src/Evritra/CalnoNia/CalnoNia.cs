@@ -27,6 +27,7 @@ namespace Evritra.CalnoNia
             // host during the wait.
             WaiToStart();
             _pluginHostInvoker = Logger.SetPluginHostInvoker(pluginHost);
+            PluginState.GetInstance().Init(_pluginHostInvoker);
             MetricsLogger.SetPluginHostInvoker(pluginHost);
             try
             {
