@@ -74,15 +74,15 @@ namespace Evritra.Udc.TelemetrySdk
         }
 
         /// <summary>
-        /// Every dataset-less read opens the same fixed deviceContext file, whatever the table or
-        /// source type. If that file is missing it throws instead of returning null.
+        /// A dataset-less read opens the file its write path names. If that file is missing it
+        /// throws instead of returning null.
         /// </summary>
         private Database GetDatabaseForRead(Guid datasetId, string tableName, SourceType sourceType = SourceType.Source)
         {
             string dbPath = null;
             if (datasetId == Guid.Empty)
             {
-                dbPath = Path.Combine(Utility.DBPath, "deviceContext.sqlite3");
+                dbPath = GetDbPath(datasetId, tableName, sourceType);
                 if (!File.Exists(dbPath))
                 {
                     throw new Exception("Can not find device context " + dbPath);

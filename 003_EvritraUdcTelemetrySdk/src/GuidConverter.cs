@@ -1,7 +1,7 @@
 using Newtonsoft.Json;
 using System;
 
-namespace Evritra.Udc.TelemetrySdk
+namespace Evritra.Udc.TelemetrySdk.utils
 {
     /// <summary>
     /// Writes a Guid as upper-case text, which Guid.Parse reads back in either case. Null or empty
