@@ -51,8 +51,8 @@ namespace Evritra.AppProvisioningPlugin.CommandHandlers
             {
                  // Failures are logged and turned into an empty string. Callers cannot tell an
                  // exception apart from an empty response.
-                 _pluginHostInvoker.LogMessage(LogLevel.Log, e.Message);
-                 _pluginHostInvoker.LogMessage(LogLevel.Log, "Command was not triggered");
+                 _pluginHostInvoker.LogMessage((int)LogSeverity.Info, e.Message);
+                 _pluginHostInvoker.LogMessage((int)LogSeverity.Info, "Command was not triggered");
             }
             return string.Empty;
         }
@@ -68,9 +68,9 @@ namespace Evritra.AppProvisioningPlugin.CommandHandlers
             }
             else
             {
-                _pluginHostInvoker.LogMessage(LogLevel.Log, "Sending request to udc");
+                _pluginHostInvoker.LogMessage((int)LogSeverity.Info, "Sending request to udc");
                 result = _pluginHostInvoker.Send(command, data);
-                _pluginHostInvoker.LogMessage(LogLevel.Log, $"Result received\n{result}");
+                _pluginHostInvoker.LogMessage((int)LogSeverity.Info, $"Result received\n{result}");
             }
             return result;
         }

@@ -11,7 +11,7 @@ namespace Evritra.AppProvisioningPlugin.CommandHandlers
 
         public override string HandleCommand(string data)
         {
-            _pluginHostInvoker.LogMessage(LogLevel.Log, "Executing command: CancelDownload...");
+            _pluginHostInvoker.LogMessage((int)LogSeverity.Info, "Executing command: CancelDownload...");
             bool abortResult = DownloadManager.GetInstance().CancelDownload();
 
             // ActionStatus is 0 on success and 1 on failure, matching the other handlers' result

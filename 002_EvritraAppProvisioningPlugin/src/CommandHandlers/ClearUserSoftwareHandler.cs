@@ -13,7 +13,7 @@ namespace Evritra.AppProvisioningPlugin.CommandHandlers
 
         public override string HandleCommand(string data)
         {
-            _pluginHostInvoker.LogMessage(LogLevel.Log, "Executing command: ClearUserSoftware ...");
+            _pluginHostInvoker.LogMessage((int)LogSeverity.Info, "Executing command: ClearUserSoftware ...");
 
             var payload = new ClearUserSoftwarePayload(data);
 

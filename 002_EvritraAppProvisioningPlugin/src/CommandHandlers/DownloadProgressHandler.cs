@@ -14,7 +14,7 @@ namespace Evritra.AppProvisioningPlugin.CommandHandlers
         public override string HandleCommand(string data)
         {
 
-            _pluginHostInvoker.LogMessage(LogLevel.Log, "Executing command: DownloadProgress ...");
+            _pluginHostInvoker.LogMessage((int)LogSeverity.Info, "Executing command: DownloadProgress ...");
 
             var payload = new DownloadProgressPayload(data);
 

@@ -22,7 +22,7 @@ namespace Evritra.AppProvisioningPlugin.CommandHandlers
         public override string HandleCommand(string data)
         {
 
-            _pluginHostInvoker.LogMessage(LogLevel.Log, $"Executing command: Get-AppsRedemptionCodes ...");
+            _pluginHostInvoker.LogMessage((int)LogSeverity.Info, $"Executing command: Get-AppsRedemptionCodes ...");
 
             var payload = new GetAppsRedemptionCodesPayload(data, eccKeys.PublicKey);
 

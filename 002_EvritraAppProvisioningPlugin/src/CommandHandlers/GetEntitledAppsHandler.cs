@@ -24,7 +24,7 @@ namespace Evritra.AppProvisioningPlugin.CommandHandlers
 
         public override string HandleCommand(string data)
         {
-            _pluginHostInvoker.LogMessage(LogMessageLevel.Information, "Executing command: Get-EntitledApps ...");
+            _pluginHostInvoker.LogMessage((int)LogSeverity.Information, "Executing command: Get-EntitledApps ...");
 
             var payload = new GetEntitledAppsPayload(data, eccKeys.PublicKey, PluginState.GetInstance().UdcVersion);
             var validator = new GetEntitledAppsParametersValidator();
@@ -160,7 +160,7 @@ namespace Evritra.AppProvisioningPlugin.CommandHandlers
                     var scriptFilePath = Path.Combine(Constants.CheckInstallDirectory, moduleName + ".PS1");
                     if (!IsInsideDirectory(Constants.CheckInstallDirectory, scriptFilePath))
                     {
-                        _pluginHostInvoker.LogMessage(LogMessageLevel.Error, "Check install script path is outside the check install directory for module: " + moduleName);
+                        _pluginHostInvoker.LogMessage((int)LogSeverity.Error, "Check install script path is outside the check install directory for module: " + moduleName);
                         app["status"] = "not installed";
                         continue;
                     }
@@ -174,7 +174,7 @@ namespace Evritra.AppProvisioningPlugin.CommandHandlers
                         }
                         catch (Exception ex)
                         {
-                            _pluginHostInvoker.LogMessage(LogMessageLevel.Error, "Exception during download check install. " + ex.Message);
+                            _pluginHostInvoker.LogMessage((int)LogSeverity.Error, "Exception during download check install. " + ex.Message);
                         }
                     }
                     try
@@ -188,7 +188,7 @@ namespace Evritra.AppProvisioningPlugin.CommandHandlers
                     }
                     catch (Exception ex)
                     {
-                        _pluginHostInvoker.LogMessage(LogMessageLevel.Error, "Exception while trying to execute check install " + ex.Message);
+                        _pluginHostInvoker.LogMessage((int)LogSeverity.Error, "Exception while trying to execute check install " + ex.Message);
                     }
                     app["status"] = installed ? "installed" : "not installed";
                 }

@@ -1,6 +1,7 @@
 using Microsoft.Win32;
 using System;
 using System.Diagnostics.CodeAnalysis;
+using LogMessageType = Evritra.AppProvisioningPlugin.LogSeverity;
 
 namespace Evritra.AppProvisioningPlugin.Registry
 {
