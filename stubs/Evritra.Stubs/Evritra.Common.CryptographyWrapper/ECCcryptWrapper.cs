@@ -48,7 +48,7 @@ namespace Evritra.Common.CryptographyWrapper
             var ephemeralKey = new ECPublicKeyParameters(key.Parameters.Curve.DecodePoint(point), key.Parameters);
 
             var engine = new IesEngine(new ECDHBasicAgreement(), new Kdf2BytesGenerator(new Sha256Digest()), new HMac(new Sha256Digest()));
-            engine.Init(false, key, ephemeralKey, new IesParameters(null, null, 256));
+            engine.Init(false, key, ephemeralKey, new IesParameters(new byte[0], new byte[0], 256));
             return Encoding.UTF8.GetString(engine.ProcessBlock(data, pointLength, data.Length - pointLength));
         }
     }

@@ -26,7 +26,7 @@ namespace ShamirSecretSharing
                 var term = point.Y;
                 foreach (var other in points.Where(other => !other.X.Equals(point.X)))
                 {
-                    term = term.Multiply(other.X).Multiply(other.X.Subtract(point.X).ModInverse(modulus)).Mod(modulus);
+                    term = term.Multiply(other.X).Multiply(other.X.Subtract(point.X).Mod(modulus).ModInverse(modulus)).Mod(modulus);
                 }
                 secret = secret.Add(term).Mod(modulus);
             }
