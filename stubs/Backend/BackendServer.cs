@@ -47,6 +47,7 @@ namespace Backend
             _listener.Prefixes.Add(BaseUrl);
             _services = new List<IBackendService>
             {
+                new MetricsService(Data),
             };
         }
 
