@@ -19,9 +19,9 @@ namespace CalnoNia.Metrics.Services.FileDownloader
         static readonly string QualityStatsTestValue = "QSTest";
 
         /// <summary>
-        /// Despite the name, this returns false only when more than MinDaysBetweenFileDownloads
-        /// whole calendar days have passed since lastAttempt; e.g. with 7 it is false from day 8
-        /// on.
+        /// Despite the name, this returns false once MinDaysBetweenFileDownloads whole calendar
+        /// days have passed since lastAttempt; e.g. with 7 it is false from day 7 on. It then sets
+        /// lastAttempt to now, as a download is about to be tried.
         /// </summary>
         public static bool HaveWeAttemptedToDownloadTheFile(uint MinDaysBetweenFileDownloads, ref DateTime lastAttempt)
         {
@@ -33,9 +33,10 @@ namespace CalnoNia.Metrics.Services.FileDownloader
 
             // A lastAttempt in the future gives negative days, which the cast to uint turns into a
             // very large number, so the result is false.
-            if ((uint)(todaysDate - timeOfLastDownloadTry).Days > MinDaysBetweenFileDownloads)
+            if ((uint)(todaysDate - timeOfLastDownloadTry).Days >= MinDaysBetweenFileDownloads)
             {
                 fileDownloadedToday = false;
+                lastAttempt = DateTime.Now;
             }
 
             return fileDownloadedToday;

@@ -47,7 +47,7 @@ namespace CalnoNia.Metrics.Services.Settings
             set
             {
                 if (_settings == null)
-                    _settings = new QualityStatsUserSettings();
+                    LoadSettings();
 
                 _settings.UserOptedIn = value.ToString();
 
@@ -67,12 +67,11 @@ namespace CalnoNia.Metrics.Services.Settings
                 return (_settings.SessionInformation.SessionID);
             }
 
-            // Every set writes the whole file. Setting before any load discards values stored by
-            // earlier runs.
+            // Every set loads the file first, then writes the whole file.
             set
             {
                 if (_settings == null)
-                    _settings = new QualityStatsUserSettings();
+                    LoadSettings();
 
                 _settings.SessionInformation.SessionID = value;
 
@@ -93,7 +92,7 @@ namespace CalnoNia.Metrics.Services.Settings
             set
             {
                 if (_settings == null)
-                    _settings = new QualityStatsUserSettings();
+                    LoadSettings();
 
                 _settings.SessionInformation.SessionCreated = value;
 
@@ -114,7 +113,7 @@ namespace CalnoNia.Metrics.Services.Settings
             set
             {
                 if (_settings == null)
-                    _settings = new QualityStatsUserSettings();
+                    LoadSettings();
 
                 _settings.SessionInformation.LastEventLogged = value;
 

@@ -29,20 +29,23 @@ namespace CalnoNia.Metrics.Services.SubscriptionCache
         private const string xmlFileName = "subscription-1.3.xml";
         private readonly string _subscriptionFileCacheLocation;
         private readonly string _subscriptionFile;
+        private readonly string _subscriptionFileUrl;
         private QualityStatsSubscription _subscription;
         private object _lock = new object();
 
         /// <summary>
         /// Throws if fileLocation is null or empty. The cached file path is fixed here, so the
-        /// cache location cannot change later.
+        /// cache location cannot change later. The file is downloaded from subscriptionFileUrl, or
+        /// from the production URL when that is null.
         /// </summary>
-        public SubscriptionManager(string fileLocation)
+        public SubscriptionManager(string fileLocation, string subscriptionFileUrl = null)
         {
             if (String.IsNullOrEmpty(fileLocation))
                 throw new ArgumentNullException(fileLocation);
 
             _subscriptionFileCacheLocation = fileLocation;
             _subscriptionFile = GetSubscriptionFileName();
+            _subscriptionFileUrl = subscriptionFileUrl ?? ProdSubscriptionFileUrl;
         }
 
         /// <summary>
@@ -372,7 +375,7 @@ namespace CalnoNia.Metrics.Services.SubscriptionCache
                         lastModifiedDate = DateTime.MinValue;
                     }
 
-                    string subscriptionFileUrl = ProdSubscriptionFileUrl;
+                    string subscriptionFileUrl = _subscriptionFileUrl;
                     string cacheLocation = _subscriptionFileCacheLocation;
 
                     ////  If the development server is in use, download from the test URL instead.

@@ -92,10 +92,9 @@ namespace CalnoNia.Metrics.Services.Xml
                 // dictionary yields just an empty root element.
                 if (!string.IsNullOrEmpty(item.Key) && !string.IsNullOrEmpty(item.Value))
                 {
-                    // The writer escapes element text itself, so escaping first means a value
-                    // "a&b" ends up as "a&amp;amp;b" in the output. Keys must be valid XML names
-                    // or the writer throws.
-                    writer.WriteElementString(item.Key, SecurityElement.Escape(item.Value));
+                    // The writer escapes element text itself. Keys must be valid XML names or
+                    // the writer throws.
+                    writer.WriteElementString(item.Key, item.Value);
                 }
             }
         }
