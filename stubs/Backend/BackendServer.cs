@@ -48,6 +48,7 @@ namespace Backend
             _services = new List<IBackendService>
             {
                 new ProvisioningService(Data, Path.GetDirectoryName(Path.GetFullPath(dataFile)), BaseUrl),
+                new MetricsService(Data),
             };
         }
 
