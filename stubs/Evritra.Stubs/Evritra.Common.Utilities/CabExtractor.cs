@@ -1,7 +1,9 @@
 // Stand-in for the maker's cabinet extractor (the Windows cabinet API): Debian's cabextract
-// unpacks the cabinet file.
+// unpacks the cabinet file. The paths go to it as full paths, which under MONO_IOMAP=all have
+// their Windows backslashes turned into the folders Mono made.
 using System;
 using System.Diagnostics;
+using System.IO;
 
 namespace Evritra.Common.Utilities
 {
@@ -27,7 +29,7 @@ namespace Evritra.Common.Utilities
         /// </summary>
         public void ExtractCabFile()
         {
-            var startInfo = new ProcessStartInfo("cabextract", $"-q -d \"{_destinationDirectory}\" \"{_cabPath}\"")
+            var startInfo = new ProcessStartInfo("cabextract", $"-q -d \"{Path.GetFullPath(_destinationDirectory)}\" \"{Path.GetFullPath(_cabPath)}\"")
             {
                 UseShellExecute = false,
                 RedirectStandardError = true

@@ -272,8 +272,7 @@ namespace Evritra.Managers.AppProvisioningPlugin
 
             if (checkInstallOnly)
             {
-                // The match is case-sensitive, so a name ending in ".ps1" is dropped.
-                downloadRequest.FileList = downloadRequest.FileList.Where(file => file.Name.Contains(".PS1")).ToList();
+                downloadRequest.FileList = downloadRequest.FileList.Where(file => file.Name.ToUpper().Contains(".PS1")).ToList();
             }
 
             // Progress<T> posts each report through the context captured here, so updates may
@@ -308,7 +307,7 @@ namespace Evritra.Managers.AppProvisioningPlugin
                 {
                     // Every file starts at once and all share one token, so a single cancel stops
                     // them all.
-                    return DownloadFileAsync(request, request.Name.Contains(".PS1"), overallProgress, _cancellationTokenSource.Token, (size, fileName, fileProgress) =>
+                    return DownloadFileAsync(request, request.Name.ToUpper().Contains(".PS1"), overallProgress, _cancellationTokenSource.Token, (size, fileName, fileProgress) =>
                     {
 
                         // Callbacks from parallel downloads run concurrently, so the byte total is
