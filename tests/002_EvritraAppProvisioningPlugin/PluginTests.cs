@@ -1,8 +1,10 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Linq;
 using System.Net.Sockets;
+using System.Threading;
 using Backend;
 using Evritra.AppProvisioningPlugin;
 using Evritra.AppProvisioningPlugin.Cryptography;
@@ -16,8 +18,24 @@ namespace Evritra.AppProvisioningPlugin.Tests
     /// The plug-in as UdcHost runs it: created with UdcHost's host object, whose requests go to
     /// the backend started here on a free loopback port with data made in a temporary folder.
     /// </summary>
-    public class PluginTests
+    public class PluginTests : IClassFixture<PluginTests.Cleanup>
     {
+        /// <summary>
+        /// Stops the backend and removes what the tests made once they are done.
+        /// </summary>
+        public sealed class Cleanup : IDisposable
+        {
+            public void Dispose()
+            {
+                Server.Dispose();
+                Directory.Delete(Root, true);
+                foreach (var script in Directory.GetFiles(DownloadDirectory, "*" + Run + ".PS1"))
+                {
+                    File.Delete(script);
+                }
+            }
+        }
+
         internal static readonly string Device = new string('a', 64);
         internal static readonly string OtherDevice = new string('b', 64);
         internal static readonly string ReportDevice = new string('c', 64);
@@ -25,24 +43,46 @@ namespace Evritra.AppProvisioningPlugin.Tests
         internal const string SampleModule = "11112222333344445555666677778888";
         internal const string UserL1 = "5f4dcc3b5aa765d61d8327deb882cf99";
         internal const string UserModule = "aaaabbbbccccddddeeeeffff00001111";
-        internal static readonly string Root = Path.Combine(Path.GetTempPath(), "aps-tests-" + Guid.NewGuid().ToString("N"));
+        internal const string EmptyL1 = "e0e0e0e0e0e0e0e0e0e0e0e0e0e0e0e0";
+        internal const string BigL1 = "b1b1b1b1b1b1b1b1b1b1b1b1b1b1b1b1";
+        internal const string BigModule = "b2b2b2b2b2b2b2b2b2b2b2b2b2b2b2b2";
+        internal static readonly string Run = Guid.NewGuid().ToString("N").Substring(0, 8);
+        internal static readonly string Root = Path.Combine(Path.GetTempPath(), "aps-tests-" + Run);
+        internal static readonly string Marker = Path.Combine(Root, "installed");
+        internal static readonly string DownloadDirectory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"Evritra\UDC", @"Download\APS");
         internal static readonly BackendServer Server;
         internal static readonly AppProvisioningPlugin Plugin;
 
+        /// <summary>
+        /// Sample (system level): a cabinet with install.ps1, which leaves the marker file, and a
+        /// check script that looks for it; Photo (user level): a check script that fails; Big: a
+        /// large file served slowly; Empty: no files.
+        /// </summary>
         static PluginTests()
         {
             Directory.CreateDirectory(Path.Combine(Root, "registry"));
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Root, "registry"));
-            var module = new JObject { ["moduleFruPn"] = SampleModule, ["accessLevel"] = "system", ["moduleName"] = "SampleApp", ["downloadFrom"] = "store", ["licenseKey"] = "SAMPLE-1111", ["redemptionUrl"] = "http://127.0.0.1/redeem?key=MyPlaceHolder4ActivationKey" };
-            var userModule = new JObject { ["moduleFruPn"] = UserModule, ["accessLevel"] = "user", ["moduleName"] = "PhotoStudio", ["downloadFrom"] = "store", ["licenseKey"] = "PHOTO-2222", ["redemptionUrl"] = "http://127.0.0.1/redeem?key=MyPlaceHolder4ActivationKey" };
+            var files = Path.Combine(Root, "aps");
+            Directory.CreateDirectory(Path.Combine(files, SampleModule));
+            Directory.CreateDirectory(Path.Combine(files, UserModule));
+            Directory.CreateDirectory(Path.Combine(files, BigModule));
+            File.WriteAllText(Path.Combine(Root, "install.ps1"), "param([string]$command)\nif ($command -eq 'install') { Set-Content -Path '" + Marker + "' -Value $command }\n");
+            Process.Start("gcab", $"-c -n \"{Path.Combine(files, SampleModule, "Sample" + Run + ".CAB")}\" \"{Path.Combine(Root, "install.ps1")}\"").WaitForExit();
+            File.WriteAllText(Path.Combine(files, SampleModule, "Sample" + Run + ".PS1"), "if (Test-Path '" + Marker + "') { exit 0 }\nexit 1\n");
+            File.WriteAllText(Path.Combine(files, UserModule, "Photo" + Run + ".PS1"), "exit 1\n");
+            File.WriteAllBytes(Path.Combine(files, BigModule, "Big" + Run + ".CAB"), new byte[3 << 20]);
+
             var data = new JObject
             {
                 ["provisioning"] = new JObject
                 {
-                    ["devices"] = new JObject { [Device] = new JArray(SampleL1, UserL1), [OtherDevice] = new JArray(), [ReportDevice] = new JArray(SampleL1) },
+                    ["downloadDelayMs"] = 20,
+                    ["devices"] = new JObject { [Device] = new JArray(SampleL1, UserL1), [OtherDevice] = new JArray(), [ReportDevice] = new JArray(EmptyL1, BigL1) },
                     ["software"] = new JArray(
-                        new JObject { ["l1FruPn"] = SampleL1, ["name"] = "Sample App", ["moduleList"] = new JArray(module) },
-                        new JObject { ["l1FruPn"] = UserL1, ["name"] = "Photo Studio", ["moduleList"] = new JArray(userModule) })
+                        Software(SampleL1, SampleModule, "system", "Sample" + Run, "evritra", "SAMPLE-1111"),
+                        Software(UserL1, UserModule, "user", "Photo" + Run, "evritra", "PHOTO-2222"),
+                        Software(EmptyL1, EmptyL1, "system", "Empty", "store", ""),
+                        Software(BigL1, BigModule, "system", "Big", "store", ""))
                 }
             };
             File.WriteAllText(Path.Combine(Root, "backend.json"), data.ToString());
@@ -55,6 +95,12 @@ namespace Evritra.AppProvisioningPlugin.Tests
             Server.Start();
             Plugin = new AppProvisioningPlugin(new PluginHost(Server.BaseUrl));
             Plugin.Init();
+        }
+
+        private static JObject Software(string l1FruPn, string moduleFruPn, string accessLevel, string moduleName, string downloadFrom, string licenseKey)
+        {
+            var module = new JObject { ["moduleFruPn"] = moduleFruPn, ["accessLevel"] = accessLevel, ["moduleName"] = moduleName, ["downloadFrom"] = downloadFrom, ["licenseKey"] = licenseKey, ["redemptionUrl"] = "http://127.0.0.1/redeem?key=MyPlaceHolder4ActivationKey" };
+            return new JObject { ["l1FruPn"] = l1FruPn, ["name"] = moduleName, ["moduleList"] = new JArray(module) };
         }
 
         internal static JToken Send(string command, object data)
@@ -132,19 +178,65 @@ namespace Evritra.AppProvisioningPlugin.Tests
             Assert.Equal(2, (int)Result(Send("CLEARUSERSOFTWARE", new { deviceId = ReportDevice }))["cleared"]);
         }
 
+        /// <summary>
+        /// Polls GET-DOWNLOADANDINSTALLPROGRESS until the app's progress meets the condition.
+        /// </summary>
+        private static JToken WaitForProgress(string l1FruPn, string moduleFruPn, Func<JToken, bool> condition)
+        {
+            JToken progress = null;
+            for (var i = 0; i < 300 && !(progress != null && condition(progress)); i++)
+            {
+                Thread.Sleep(100);
+                progress = Send("GET-DOWNLOADANDINSTALLPROGRESS", new { l1FruPn, moduleFruPn })["ActionResult"];
+            }
+            return progress;
+        }
+
         [Fact]
         public void InstallWithoutFiles_IsReportedAsCancelledDownload()
         {
-            Assert.Equal("Process Started", (string)Send("INSTALL-ENTITLEDAPPS", new { deviceId = Device, l1FruPn = UserL1, moduleFruPn = UserModule })["Message"]);
+            Assert.Equal("Process Started", (string)Send("INSTALL-ENTITLEDAPPS", new { deviceId = ReportDevice, l1FruPn = EmptyL1, moduleFruPn = EmptyL1 })["Message"]);
 
-            JToken progress = null;
-            for (var i = 0; i < 50 && progress?["ActionStatus"]?.Value<int>() != 0; i++)
-            {
-                System.Threading.Thread.Sleep(100);
-                progress = Send("GET-DOWNLOADANDINSTALLPROGRESS", new { l1FruPn = UserL1, moduleFruPn = UserModule });
-            }
-            Assert.Equal(3, (int)progress["ActionResult"]["status"]);
-            Assert.Equal((int)AppStep.DOWNLOAD, (int)progress["ActionResult"]["step"]);
+            var progress = WaitForProgress(EmptyL1, EmptyL1, p => true);
+            Assert.Equal(3, (int)progress["status"]);
+            Assert.Equal((int)AppStep.DOWNLOAD, (int)progress["step"]);
+        }
+
+        [Fact]
+        public void InstallEntitledApps_DownloadsInstallsChecksAndRemovesTheFiles()
+        {
+            File.Delete(Marker);
+            Assert.Equal("Process Started", (string)Send("INSTALL-ENTITLEDAPPS", new { deviceId = Device, l1FruPn = SampleL1, moduleFruPn = SampleModule })["Message"]);
+
+            var progress = WaitForProgress(SampleL1, SampleModule, p => (int)p["step"] == (int)AppStep.INSTALL && (int)p["status"] != 0);
+            Assert.Equal(2, (int)progress["status"]);
+            Assert.Equal(100, (int)progress["progress"]);
+            Assert.True(File.Exists(Marker));
+            Assert.False(Directory.Exists(Path.Combine(DownloadDirectory, "Sample" + Run)));
+            var reports = Result(Send("INSTALLPROGRESS", new { deviceId = Device, l1FruPn = SampleL1, moduleFruPn = SampleModule, action = 1, custDeviceDate = "2024-01-02T03:04:05-05:00" }))["reports"];
+            Assert.Equal(new[] { 0, 2, 1 }, reports.Select(r => (int)r["parameters"]["action"]));
+        }
+
+        [Fact]
+        public void GetEntitledApps_ReportsWhatEachCheckScriptFinds()
+        {
+            File.Delete(Marker);
+            Assert.Equal(new[] { "not installed", "not installed" }, Result(Send("GET-ENTITLEDAPPS", new { deviceId = Device }))["swList"].Select(app => (string)app["status"]));
+
+            File.WriteAllText(Marker, "");
+            Assert.Equal(new[] { "installed", "not installed" }, Result(Send("GET-ENTITLEDAPPS", new { deviceId = Device }))["swList"].Select(app => (string)app["status"]));
+        }
+
+        [Fact]
+        public void CancelDownload_StopsASlowDownload()
+        {
+            Assert.Equal("Process Started", (string)Send("INSTALL-ENTITLEDAPPS", new { deviceId = ReportDevice, l1FruPn = BigL1, moduleFruPn = BigModule })["Message"]);
+            WaitForProgress(BigL1, BigModule, p => (int)p["progress"] > 0);
+
+            Assert.Equal(0, (int)Send("CANCELDOWNLOAD", new { })["ActionStatus"]);
+            var progress = WaitForProgress(BigL1, BigModule, p => (int)p["status"] != 0);
+            Assert.Equal(3, (int)progress["status"]);
+            Assert.False(Directory.Exists(Path.Combine(DownloadDirectory, "Big" + Run)));
         }
 
         [Theory]
