@@ -28,6 +28,11 @@ namespace CalnoNia
         /// </summary>
         public string OobeUrl { get; private set; } = "https://id.example/lps/win10/oobe/2.0/";
 
+        /// <summary>
+        /// The usage metrics service (MetricsUrl); null when the config does not name one.
+        /// </summary>
+        public string MetricsUrl { get; private set; }
+
         public string ConfigFileName { get; private set; } = Path.Combine(AppContext.BaseDirectory, "PluginConfig.xml");
 
         private PluginConfig()
@@ -72,6 +77,7 @@ namespace CalnoNia
                 pluginConfigDTO = PluginConfigDto.FromXml(xmlContent);
                 if (pluginConfigDTO != null)
                 {
+                    MetricsUrl = pluginConfigDTO.PluginSettings.TryGetValue("MetricsUrl", out string metricsUrl) ? metricsUrl : null;
                     // A file without a Win10OobeUrl key throws KeyNotFoundException, which the
                     // catch logs, and the default URL is kept.
                     OobeUrl = pluginConfigDTO.PluginSettings["Win10OobeUrl"];

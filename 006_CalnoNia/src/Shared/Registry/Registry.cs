@@ -15,8 +15,8 @@ namespace CalnoNia.Shared.Registry
         public static readonly Registry HKLM = new Registry(view => RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, view));
 
         /// <summary>
-        /// The hive of the user signed in at the console; where no console session can be asked
-        /// for, the hive of the user running the process.
+        /// The hive of the user signed in at the console (HKEY_USERS\&lt;SID&gt;); where no console
+        /// session can be asked for, HKEY_USERS\&lt;name of the user running the process&gt;.
         /// </summary>
         public static readonly Registry USERS = new Registry(OpenActiveUserHive);
 
@@ -31,18 +31,19 @@ namespace CalnoNia.Shared.Registry
 
         private static RegistryKey OpenActiveUserHive(RegistryView view)
         {
+            string user;
             try
             {
                 string account = ActiveUserHelper.GetActiveUserDomainSlashName();
-                string sid = new NTAccount(account).Translate(typeof(SecurityIdentifier)).Value;
-                using (var users = RegistryKey.OpenBaseKey(RegistryHive.Users, view))
-                {
-                    return users.OpenSubKey(sid, true);
-                }
+                user = new NTAccount(account).Translate(typeof(SecurityIdentifier)).Value;
             }
             catch (Exception)
             {
-                return RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, view);
+                user = Environment.UserName;
+            }
+            using (var users = RegistryKey.OpenBaseKey(RegistryHive.Users, view))
+            {
+                return users.CreateSubKey(user);
             }
         }
 
