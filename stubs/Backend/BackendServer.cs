@@ -49,6 +49,7 @@ namespace Backend
             {
                 new ProvisioningService(Data, Path.GetDirectoryName(Path.GetFullPath(dataFile)), BaseUrl),
                 new MetricsService(Data),
+                new OobeService(Data),
             };
         }
 
