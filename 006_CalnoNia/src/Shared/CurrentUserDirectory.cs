@@ -18,10 +18,19 @@ namespace CalnoNia.Shared
 
         public static CurrentUserDirectory Instance { get; } = new CurrentUserDirectory();
 
+        /// <summary>
+        /// The Windows folder.
+        /// </summary>
         public static string GetWindowsDir => Environment.GetEnvironmentVariable("windir") ?? Environment.GetFolderPath(Environment.SpecialFolder.Windows);
 
+        /// <summary>
+        /// The companion app's LocalState folder.
+        /// </summary>
         public string GetCompanionLocalStateDir() => GetLocalStateDir(CompanionPackage);
 
+        /// <summary>
+        /// The account app's LocalState folder.
+        /// </summary>
         public string GetLIDUapLocalStateDir() => GetLocalStateDir(LIDUapPackage);
 
         private static string GetLocalStateDir(string package)

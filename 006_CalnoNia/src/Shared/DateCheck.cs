@@ -16,6 +16,9 @@ namespace CalnoNia.Shared
         /// </summary>
         private static readonly DateTime FirstReleaseDate = new DateTime(2016, 10, 10);
 
+        /// <summary>
+        /// The local time now.
+        /// </summary>
         public DateTime Now => DateTime.Now;
 
         /// <summary>
@@ -41,6 +44,9 @@ namespace CalnoNia.Shared
             return RegistryAccessEx.ReadRegistryValueFromOOBE("FirstBoot");
         }
 
+        /// <summary>
+        /// Records now as the first boot (FirstBoot).
+        /// </summary>
         public void RecordFirstBoot()
         {
             RegistryAccessEx.SetRegistryValueInOOBE("FirstBoot", NowString);

@@ -17,6 +17,10 @@ namespace CalnoNia.Shared
         private readonly string _oobeVersion;
         private readonly string _country;
 
+        /// <summary>
+        /// optIn is the user's opt in to usage statistics; the subscription file is checked at
+        /// once.
+        /// </summary>
         public ReportMetrics(string oobeVersion, string country, bool optIn)
         {
             _oobeVersion = oobeVersion;

@@ -13,6 +13,9 @@ namespace CalnoNia.Utilities
     /// </summary>
     public static class CMarketingCheck
     {
+        /// <summary>
+        /// True when the box is ticked in advance for the geo id.
+        /// </summary>
         public static bool IsChecking(string geoId)
         {
             string infoDir = Path.Combine(CurrentUserDirectory.GetWindowsDir, OobeInfo.System32FolderName, "OOBE", "Info");

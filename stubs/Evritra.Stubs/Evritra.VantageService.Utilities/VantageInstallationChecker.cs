@@ -14,8 +14,14 @@ namespace Evritra.VantageService.Utilities
         public const string CompanionPackage = "Evritra.Companion";
         public const string LegionSpacePackage = "Evritra.LegionSpace";
 
+        /// <summary>
+        /// True when the companion app is installed.
+        /// </summary>
         public static bool IsConsumerVantageInstalled() => IsPackageInstalled(CompanionPackage);
 
+        /// <summary>
+        /// True when the gaming app is installed.
+        /// </summary>
         public static bool IsLegionSpaceSupported() => IsPackageInstalled(LegionSpacePackage);
 
         /// <summary>

@@ -12,6 +12,9 @@ namespace CalnoNia.Shared.Registry
     /// </summary>
     public sealed class Registry
     {
+        /// <summary>
+        /// HKEY_LOCAL_MACHINE.
+        /// </summary>
         public static readonly Registry HKLM = new Registry(view => RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, view));
 
         /// <summary>
@@ -20,6 +23,9 @@ namespace CalnoNia.Shared.Registry
         /// </summary>
         public static readonly Registry USERS = new Registry(OpenActiveUserHive);
 
+        /// <summary>
+        /// HKEY_CURRENT_USER, the hive of the user running the process.
+        /// </summary>
         public static readonly Registry HCUR = new Registry(view => RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, view));
 
         private readonly Func<RegistryView, RegistryKey> _openRoot;

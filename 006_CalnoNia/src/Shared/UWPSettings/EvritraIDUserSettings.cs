@@ -14,6 +14,9 @@ namespace CalnoNia.Shared.UWPSettings
         private static readonly EvritraIDUserSettings _instance = new EvritraIDUserSettings();
         private Setting[] _settings = new Setting[0];
 
+        /// <summary>
+        /// The one instance of the process.
+        /// </summary>
         public static EvritraIDUserSettings GetInstance() => _instance;
 
         /// <summary>
