@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using Microsoft.Win32;
 using OpenMySoftwareProxy;
 using OpenMySoftwareProxy.Utilities;
@@ -7,15 +6,17 @@ using Xunit;
 
 namespace OpenMySoftwareProxy.Tests
 {
-    public class LaunchTests
+    public class LaunchTests : IDisposable
     {
         private const string KeyPath = @"SOFTWARE\Evritra\VantageService\AddinData\EvritraAuthenticationAddin\OpenMySoftware";
 
-        static LaunchTests()
+        /// <summary>
+        /// Mono keeps HKCU in ~/.mono/registry (MONO_REGISTRY_PATH moves only HKLM and HKU), so
+        /// each test removes the key it wrote.
+        /// </summary>
+        public void Dispose()
         {
-            var root = Path.Combine(Path.GetTempPath(), "oms-tests-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(root);
-            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", root);
+            RegistryHelper.ClearOpenMySoftwareRegistry();
         }
 
         private static object Value(string name)
