@@ -35,7 +35,7 @@ namespace UdcHost
             {
                 case "Get-UdcStatus":
                     var status = new JObject { ["version"] = typeof(PluginHost).Assembly.GetName().Version.ToString(), ["mtlsUri"] = _backendUrl };
-                    return Wrap("data", status.ToString(Formatting.None)).ToString(Formatting.None);
+                    return Wrap(status.ToString(Formatting.None)).ToString(Formatting.None);
                 case "Invoke-HttpRequest":
                     return InvokeHttpRequest((JObject)Parse(data));
                 default:
@@ -75,7 +75,7 @@ namespace UdcHost
                 {
                     responseBody = body;
                 }
-                var reply = Wrap("data", new JObject { ["responseBody"] = responseBody });
+                var reply = Wrap(new JObject { ["responseBody"] = responseBody });
                 reply.AddFirst(new JProperty("isSuccess", response.IsSuccessStatusCode));
                 return reply.ToString(Formatting.None);
             }
@@ -89,9 +89,9 @@ namespace UdcHost
             return JsonConvert.DeserializeObject<JToken>(json, new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
         }
 
-        private static JObject Wrap(string name, JToken value)
+        private static JObject Wrap(JToken data)
         {
-            return new JObject { ["cppCliMessage"] = new JObject { ["response"] = new JObject { [name] = value } } };
+            return new JObject { ["cppCliMessage"] = new JObject { ["response"] = new JObject { ["data"] = data } } };
         }
     }
 }

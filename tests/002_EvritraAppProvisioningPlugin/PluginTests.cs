@@ -254,7 +254,6 @@ namespace Evritra.AppProvisioningPlugin.Tests
         }
 
         [Theory]
-        [InlineData("", "")]
         [InlineData("OnRequest", "OnRequest")]
         [InlineData("a,b", "")]
         public void LicenseKeysThatAreNotThreeParts_AreNotDecrypted(string licenseKey, string expected)

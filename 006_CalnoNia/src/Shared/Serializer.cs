@@ -1,6 +1,5 @@
 using System;
-using System.IO;
-using System.Xml.Serialization;
+using Evritra.VantageService.Utilities.SerializeUtil;
 
 namespace CalnoNia.Shared
 {
@@ -16,11 +15,7 @@ namespace CalnoNia.Shared
         {
             try
             {
-                using (var writer = new StringWriter())
-                {
-                    new XmlSerializer(value.GetType()).Serialize(writer, value);
-                    return writer.ToString();
-                }
+                return XmlStringSerializer.Serialize(value);
             }
             catch (Exception ex)
             {
@@ -34,10 +29,7 @@ namespace CalnoNia.Shared
         /// </summary>
         public static T Deserialize<T>(string xml)
         {
-            using (var reader = new StringReader(xml))
-            {
-                return (T)new XmlSerializer(typeof(T)).Deserialize(reader);
-            }
+            return Serialization<T>.FromXml(xml);
         }
     }
 }
