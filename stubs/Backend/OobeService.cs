@@ -1,8 +1,8 @@
 // Stand-in for the account service and the marketing sign-up behind the device setup plug-in's
-// OOBE URL (Win10OobeUrl in PluginConfig.xml). Each form POST is answered from what it carries;
-// the data section "oobe" keeps what arrived ("received"), the accounts made ("accounts", e-mail
-// addresses) and the devices registered ("devices"); "unavailable": n answers the next n requests
-// with 503, as during an outage.
+// OOBE URL (Win10OobeUrl in PluginConfig.xml). Each form POST is printed and answered from what
+// it carries; the data section "oobe", in memory, keeps what arrived ("received"), the accounts
+// made ("accounts", e-mail addresses) and the devices registered ("devices"); "unavailable": n
+// answers the next n requests with 503, as during an outage.
 using System;
 using System.Linq;
 using System.Net;
@@ -43,6 +43,7 @@ namespace Backend
             var form = new JObject(body.Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries)
                 .Select(pair => pair.Split(new[] { '=' }, 2))
                 .Select(pair => new JProperty(WebUtility.UrlDecode(pair[0]), WebUtility.UrlDecode(pair.Length > 1 ? pair[1] : ""))));
+            Console.WriteLine(body);
             XElement reply;
             lock (_data)
             {

@@ -1,5 +1,6 @@
 // Stand-in for the host service's utility library: the XML writing of serializable objects.
 using System.IO;
+using System.Text;
 using System.Xml.Serialization;
 
 namespace Evritra.VantageService.Utilities.SerializeUtil
@@ -14,11 +15,17 @@ namespace Evritra.VantageService.Utilities.SerializeUtil
         /// </summary>
         public static string Serialize(object value)
         {
-            using (var writer = new StringWriter())
+            using (var writer = new Utf8StringWriter())
             {
                 new XmlSerializer(value.GetType()).Serialize(writer, value);
                 return writer.ToString();
             }
+        }
+
+        // Declares UTF-8, the encoding in which callers write the string to files.
+        private sealed class Utf8StringWriter : StringWriter
+        {
+            public override Encoding Encoding => Encoding.UTF8;
         }
     }
 }
