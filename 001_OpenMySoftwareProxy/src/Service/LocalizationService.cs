@@ -103,7 +103,7 @@ namespace OpenMySoftwareProxy.Service
         private static Uri MakePackUri(string bundleBase, string cultureSuffix)
         {
             var fileName = cultureSuffix is null
-                ? "default.xaml"
+                ? $"{bundleBase}default.xaml"
                 : $"{bundleBase}{cultureSuffix}.xaml";
 
             return new Uri($"pack://application:,,,/{fileName}", UriKind.Absolute);

@@ -99,6 +99,7 @@ namespace OpenMySoftwareProxy.Utilities
                 // DeleteSubKeyTree throws when the key does not exist, hence the existence check.
                 if (reg != null)
                 {
+                    reg.Close();
                     regHKCU.DeleteSubKeyTree(OpenMySoftwareRegistryPath);
                 }
 
