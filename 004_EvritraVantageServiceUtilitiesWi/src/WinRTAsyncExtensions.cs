@@ -1,3 +1,4 @@
+using System;
 using System.Threading;
 using Windows.Foundation;
 
@@ -7,7 +8,7 @@ namespace Evritra.VantageService.Utilities.WinRTHelper
     {
         /// <summary>
         /// Blocks the calling thread until the operation completes; a timeout of -1 waits without
-        /// limit, in milliseconds otherwise.
+        /// limit, in milliseconds otherwise; throws TimeoutException when the timeout elapses.
         /// </summary>
         public static T Result<T>(this IAsyncOperation<T> op, int timeout = -1)
         {
@@ -15,7 +16,10 @@ namespace Evritra.VantageService.Utilities.WinRTHelper
             // Completed may be assigned only once per operation, and fires even if the operation
             // had already finished before assignment.
             op.Completed = (info, status) => sync.Set();
-            sync.Wait(timeout);
+            if (!sync.Wait(timeout))
+            {
+                throw new TimeoutException();
+            }
             return op.GetResults();
         }
 
@@ -23,18 +27,26 @@ namespace Evritra.VantageService.Utilities.WinRTHelper
         {
             ManualResetEventSlim sync = new ManualResetEventSlim();
             op.Completed = (info, status) => sync.Set();
-            sync.Wait(timeout);
+            if (!sync.Wait(timeout))
+            {
+                throw new TimeoutException();
+            }
             return op.GetResults();
         }
 
         /// <summary>
-        /// Returns nothing; only waits for completion or the timeout.
+        /// Waits for completion; throws TimeoutException when the timeout elapses, and rethrows the
+        /// action's error or cancellation through GetResults.
         /// </summary>
         public static void Wait(this IAsyncAction act, int timeout = -1)
         {
             ManualResetEventSlim sync = new ManualResetEventSlim();
             act.Completed = (info, status) => sync.Set();
-            sync.Wait(timeout);
+            if (!sync.Wait(timeout))
+            {
+                throw new TimeoutException();
+            }
+            act.GetResults();
         }
     }
 }
