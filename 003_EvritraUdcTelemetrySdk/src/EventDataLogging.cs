@@ -75,7 +75,7 @@ namespace Evritra.Udc.TelemetrySdk
 
         /// <summary>
         /// A dataset-less read opens the file its write path names. If that file is missing it
-        /// throws instead of returning null.
+        /// returns null, as a dataset read does.
         /// </summary>
         private Database GetDatabaseForRead(Guid datasetId, string tableName, SourceType sourceType = SourceType.Source)
         {
@@ -85,7 +85,8 @@ namespace Evritra.Udc.TelemetrySdk
                 dbPath = GetDbPath(datasetId, tableName, sourceType);
                 if (!File.Exists(dbPath))
                 {
-                    throw new Exception("Can not find device context " + dbPath);
+                    Logger.Log(Logger.LogSeverity.Warning, "Can not find device context " + dbPath);
+                    return null;
                 }
             }
             else

@@ -79,6 +79,7 @@ namespace Evritra.Udc.TelemetrySdk.Tests
         public void GetLast_ReturnsNewestOrNull()
         {
             Assert.Null(_logging.GetLastItemEvent(_datasetId));
+            Assert.Null(_logging.GetLastDeviceContext());
 
             _logging.LogItemEvent(NewItemEvent("DeviceInit"));
             _logging.LogItemEvent(NewItemEvent("BatteryNearFull"));
