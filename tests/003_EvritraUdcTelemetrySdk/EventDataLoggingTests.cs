@@ -66,6 +66,21 @@ namespace Evritra.Udc.TelemetrySdk.Tests
         }
 
         [Fact]
+        public void EqualContexts_HashAlike()
+        {
+            Func<GlobalContext> global = () => new GlobalContext
+            {
+                DeviceInfo = new DeviceInfo { DeviceExtensionkeyvalue = new List<string> { "key1=value1" } },
+                AppInfo = new List<AppInfo> { new AppInfo { AppId = "app" } },
+                ItemData = new Dictionary<string, string> { { "key1", "value1" } }
+            };
+            Func<SchemaInfo> schema = () => new SchemaInfo { ExtensionKeyvalue = new Dictionary<string, string> { { "key1", "value1" } } };
+
+            Assert.Single(new HashSet<GlobalContext> { global(), global() });
+            Assert.Single(new HashSet<SchemaInfo> { schema(), schema() });
+        }
+
+        [Fact]
         public void ItemEvents_FilteredByLogDay()
         {
             _logging.LogItemEvent(NewItemEvent("DeviceInit"));

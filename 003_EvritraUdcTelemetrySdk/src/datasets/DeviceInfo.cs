@@ -96,8 +96,8 @@ namespace Evritra.Udc.TelemetrySdk.datasets
             hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(OsUpdatetitle);
             hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(OsUpdatedescription);
             hashCode = hashCode * -1521134295 + DeviceInfoDatetime.GetHashCode();
-            // This adds the list object's own hash and does not hash its elements.
-            hashCode = hashCode * -1521134295 + EqualityComparer<List<string>>.Default.GetHashCode(DeviceExtensionkeyvalue);
+            // The elements add their hashes in order, as Equals compares them; a null list adds zero.
+            hashCode = hashCode * -1521134295 + (DeviceExtensionkeyvalue?.Aggregate(0, (h, s) => h * -1521134295 + EqualityComparer<string>.Default.GetHashCode(s)) ?? 0);
             return hashCode;
         }
     }

@@ -72,7 +72,7 @@ namespace Evritra.Udc.TelemetrySdk.datasets
         }
 
         /// <summary>
-        /// The collection steps add the hash of the collection object itself, not of its contents.
+        /// The collection steps add their items' hashes in order, as Equals compares them.
         /// </summary>
         public override int GetHashCode()
         {
@@ -90,8 +90,8 @@ namespace Evritra.Udc.TelemetrySdk.datasets
             hashCode = hashCode * -1521134295 + EqualityComparer<DeviceInfo>.Default.GetHashCode(DeviceInfo);
             hashCode = hashCode * -1521134295 + EqualityComparer<UDCInfo>.Default.GetHashCode(UdcInfo);
             hashCode = hashCode * -1521134295 + EqualityComparer<UserInfo>.Default.GetHashCode(UserInfo);
-            hashCode = hashCode * -1521134295 + EqualityComparer<List<AppInfo>>.Default.GetHashCode(AppInfo);
-            hashCode = hashCode * -1521134295 + EqualityComparer<Dictionary<string, string>>.Default.GetHashCode(ItemData);
+            hashCode = hashCode * -1521134295 + (AppInfo?.Aggregate(0, (h, a) => h * -1521134295 + EqualityComparer<AppInfo>.Default.GetHashCode(a)) ?? 0);
+            hashCode = hashCode * -1521134295 + (ItemData?.Aggregate(0, (h, p) => h * -1521134295 + p.GetHashCode()) ?? 0);
             return hashCode;
         }
     }

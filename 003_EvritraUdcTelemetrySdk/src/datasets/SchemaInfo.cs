@@ -28,13 +28,13 @@ namespace Evritra.Udc.TelemetrySdk.datasets
         }
 
         /// <summary>
-        /// The map adds the hash of the dictionary object itself, not of its entries.
+        /// The map adds its entries' hashes in enumeration order, as Equals compares them.
         /// </summary>
         public override int GetHashCode()
         {
             var hashCode = -1195198266;
             hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(DatasetSchemaVersion);
-            hashCode = hashCode * -1521134295 + EqualityComparer<Dictionary<string, string>>.Default.GetHashCode(ExtensionKeyvalue);
+            hashCode = hashCode * -1521134295 + (ExtensionKeyvalue?.Aggregate(0, (h, p) => h * -1521134295 + p.GetHashCode()) ?? 0);
             return hashCode;
         }
     }
