@@ -38,6 +38,8 @@ namespace CalnoNiaMetrics.Tests
                     },
                     ["unsigned"] = new JObject { ["unsigned.xml"] = Subscription("true", "30") },
                 },
+                // The account service answers its first request with 503.
+                ["oobe"] = new JObject { ["unavailable"] = 1 },
             };
             string dataFile = Path.Combine(Root, "data.json");
             File.WriteAllText(dataFile, data.ToString());
@@ -98,7 +100,7 @@ namespace CalnoNiaMetrics.Tests
         }
 
         [Fact]
-        public void DownloadFile_SuccessThenNotModified_NotFound_UnsignedIsUntrusted()
+        public void DownloadFile_SuccessThenNotModified_NotFound_UnsignedIsUntrusted_ErrorsFail()
         {
             string folder = NewFolder();
             Directory.CreateDirectory(folder);
@@ -113,6 +115,10 @@ namespace CalnoNiaMetrics.Tests
             lastModified = DateTime.MinValue;
             Assert.Equal(DownloadSubscriptionFileResult.Untrusted, SubscriptionFileDownloader.DownloadFile(config + "unsigned.xml", folder, "u.xml", ref lastModified));
             Assert.False(File.Exists(Path.Combine(folder, "u.xml")));
+            Assert.Equal(DownloadSubscriptionFileResult.Failed, SubscriptionFileDownloader.DownloadFile(Server.BaseUrl + "lps/win10/oobe/2.0/", folder, "e.xml", ref lastModified));
+            // A file that cannot be saved keeps the date, so the next request downloads it again.
+            Assert.Equal(DownloadSubscriptionFileResult.Failed, SubscriptionFileDownloader.DownloadFile(config + "on.xml", Path.Combine(folder, "missing"), "s.xml", ref lastModified));
+            Assert.Equal(DateTime.MinValue, lastModified);
         }
 
         [Fact]

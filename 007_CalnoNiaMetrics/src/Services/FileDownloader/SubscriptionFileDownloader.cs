@@ -109,9 +109,14 @@ namespace CalnoNia.Metrics.Services.FileDownloader
                         {
                             Logger.Log(Logger.LogSeverity.Information, "XML File trusted");
                             // Value throws if the response carried no last-modified date; the
-                            // outer catch then reports Failed.
-                            lastModifiedDate = fileDownloadInfoHttp.DateLastModified.Value;
+                            // outer catch then reports Failed. The date is kept only once the
+                            // file is saved.
+                            DateTime newLastModifiedDate = fileDownloadInfoHttp.DateLastModified.Value;
                             downloadResult = WriteNewSubscriptionFile(downloadedFile, subscriptionFolder, xmlFileName);
+                            if (downloadResult == DownloadSubscriptionFileResult.Success)
+                            {
+                                lastModifiedDate = newLastModifiedDate;
+                            }
                         }
                         else
                         {
@@ -131,11 +136,11 @@ namespace CalnoNia.Metrics.Services.FileDownloader
                     else
                     {
                         string statusString = "null";
-                        // A non-null status other than OK, NotModified or NotFound is only logged
-                        // and the result stays Success.
+                        // Any other status, such as a server error, means no file was downloaded.
                         if (fileDownloadInfoHttp.HttpStatus != null)
                         {
                             statusString = fileDownloadInfoHttp.HttpStatus.ToString();
+                            downloadResult = DownloadSubscriptionFileResult.Failed;
                         }
                         else
                         {
