@@ -38,12 +38,11 @@ namespace CalnoNia.Metrics.Services.Settings
 
                 return result;
             }
-            // Every property set rewrites the whole file. If the settings have not been loaded
-            // yet, the other fields are written as empty.
+            // Every property set loads the file first, then rewrites the whole file.
             set
             {
                 if (_settings == null)
-                    _settings = new QualityStatsSystemSettings();
+                    LoadSettings();
 
                 _settings.NumberofDaysBetweenSubscriptionFileDownloads = value.ToString();
 
@@ -67,7 +66,7 @@ namespace CalnoNia.Metrics.Services.Settings
             set
             {
                 if (_settings == null)
-                    _settings = new QualityStatsSystemSettings();
+                    LoadSettings();
 
                 // The value is saved in current-culture format. The getter parses it with the same
                 // culture, so both sides must run under the same culture.
@@ -92,7 +91,7 @@ namespace CalnoNia.Metrics.Services.Settings
             set
             {
                 if (_settings == null)
-                    _settings = new QualityStatsSystemSettings();
+                    LoadSettings();
 
                 _settings.SubscriptionFileLastChecked = value.ToString();
 
