@@ -171,15 +171,14 @@ namespace CalnoNia.Metrics.Services.SubscriptionCache
             try
             {
                 QualityStatsSubscription subscription = DeserializeSubscriptionFile();
-                // Without a trusted subscription file, a policy value is never read here either,
-                // and the result is empty.
-                if ((!String.IsNullOrEmpty(settingName)) && (subscription != null) && (subscription.Settings != null))
+                // The policy is read even without a trusted subscription file.
+                if (!String.IsNullOrEmpty(settingName))
                 {
                     ActiveDirectoryResults activeDirectoryResult = ActiveDirectoryAblenessChecker.GetSettingValue(settingName);
                     if (activeDirectoryResult.Value == ActiveDirectoryAblenessChecker.ActiveDirectorySettingkeyState.NotFound)
                     {
                         //Get the QualityStatsSetting object where the key matches the setting name
-                        QualityStatsSetting setting = subscription.Settings.FirstOrDefault(x => x.Key.Equals(settingName, StringComparison.OrdinalIgnoreCase));
+                        QualityStatsSetting setting = subscription?.Settings?.FirstOrDefault(x => x.Key.Equals(settingName, StringComparison.OrdinalIgnoreCase));
                         if (setting != null && !string.IsNullOrEmpty(setting.Key))
                         {
                             result = setting.KeyValue;
@@ -194,7 +193,7 @@ namespace CalnoNia.Metrics.Services.SubscriptionCache
                 }
                 else
                 {
-                    Logger.Log(Logger.LogSeverity.Information, "settingName or _subscription is null or empty in {0}", "GetSettingsValue");
+                    Logger.Log(Logger.LogSeverity.Information, "settingName is null or empty in {0}", "GetSettingsValue");
                 }
             }
             catch (Exception e) { Logger.Log(Logger.LogSeverity.Information, "Exception occurred in GetSettingsValue: {0}", e.Message); }
