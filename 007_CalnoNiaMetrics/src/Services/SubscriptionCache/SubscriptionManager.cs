@@ -402,7 +402,7 @@ namespace CalnoNia.Metrics.Services.SubscriptionCache
                     result = DownloadSubscriptionFileResult.AlreadyAttemptedDownloadToday;
                 }
             }
-            catch (Exception e) { Logger.Log(Logger.LogSeverity.Information, "Exception occurred in " + e.Source, e.TargetSite.ToString()); }
+            catch (Exception e) { Logger.Log(Logger.LogSeverity.Information, "Exception occurred in {0}: {1}", e.Source, e.Message); result = DownloadSubscriptionFileResult.Failed; }
             return result;
         }
 
