@@ -171,8 +171,9 @@ namespace CalnoNia.Metrics.Services.Settings
                     XmlSerializer xReader = new XmlSerializer(typeof(QualityStatsSystemSettings));
                     //Sometimes this settings file can contain thousands of NULL characters, this prevents the XML deserializer from reading this file and causing an exception
                     //To fix this, we have created a "Clean" stream with just the valid characters in it, and we then read that into the serializer
-                    _SettingsLock.WaitOne();
+                    // An abandoned mutex is owned when WaitOne throws, so it is marked taken first.
                     lockTaken = true;
+                    _SettingsLock.WaitOne();
                     reader = new StreamReader(_qualityStatsSettingsFile);
                     Stream CleanBuffer = CleanedStream(reader.BaseStream);
                     if (CleanBuffer != null)
@@ -223,8 +224,9 @@ namespace CalnoNia.Metrics.Services.Settings
                 {
                     XmlSerializer xWriter = new XmlSerializer(typeof(QualityStatsSystemSettings));
 
-                    _SettingsLock.WaitOne();
+                    // An abandoned mutex is owned when WaitOne throws, so it is marked taken first.
                     lockTaken = true;
+                    _SettingsLock.WaitOne();
                     using (TextWriter writer = new StreamWriter(_qualityStatsSettingsFile))
                     {
                         xWriter.Serialize(writer, this._settings);

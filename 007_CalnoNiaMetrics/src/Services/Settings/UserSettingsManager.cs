@@ -193,8 +193,9 @@ namespace CalnoNia.Metrics.Services.Settings
 
                     //Sometimes this settings file can contain thousands of NULL characters, this prevents the XML deserializer from reading this file and causing an exception
                     //To fix this, we have created a "Clean" stream with just the valid characters in it, and we then read that into the serializer
-                    _SettingsLock.WaitOne();
+                    // An abandoned mutex is owned when WaitOne throws, so it is marked taken first.
                     lockTaken = true;
+                    _SettingsLock.WaitOne();
                     reader = new StreamReader(_qualityStatsSettingsFile);                    
                     Stream CleanBuffer = CleanedStream(reader.BaseStream);
                     if(CleanBuffer != null)
@@ -240,8 +241,9 @@ namespace CalnoNia.Metrics.Services.Settings
                 if (_settings != null)
                 {
                     XmlSerializer xWriter = new XmlSerializer(typeof(QualityStatsUserSettings));
-                    _SettingsLock.WaitOne();
+                    // An abandoned mutex is owned when WaitOne throws, so it is marked taken first.
                     lockTaken = true;
+                    _SettingsLock.WaitOne();
                     //Check to see if the directory already exists
                     if (!Directory.Exists(this._qualityStatsSettingsFolder))
                     {
