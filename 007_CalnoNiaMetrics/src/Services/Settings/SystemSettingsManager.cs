@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 using System.IO;
 using System.Xml.Serialization;
@@ -59,7 +60,7 @@ namespace CalnoNia.Metrics.Services.Settings
                 if (_settings == null)
                     LoadSettings();
 
-                DateTime.TryParse(_settings.SubscriptionFileLastModified, out modified);
+                DateTime.TryParse(_settings.SubscriptionFileLastModified, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out modified);
 
                 return modified;
             }
@@ -68,9 +69,8 @@ namespace CalnoNia.Metrics.Services.Settings
                 if (_settings == null)
                     LoadSettings();
 
-                // The value is saved in current-culture format. The getter parses it with the same
-                // culture, so both sides must run under the same culture.
-                _settings.SubscriptionFileLastModified = value.ToString();
+                // The value is saved in the round-trip format, which reads the same under any culture.
+                _settings.SubscriptionFileLastModified = value.ToString("o", CultureInfo.InvariantCulture);
 
                 SaveSettings();
             }
@@ -84,7 +84,7 @@ namespace CalnoNia.Metrics.Services.Settings
                 if (_settings == null)
                     LoadSettings();
 
-                DateTime.TryParse(_settings.SubscriptionFileLastChecked, out modified);
+                DateTime.TryParse(_settings.SubscriptionFileLastChecked, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out modified);
 
                 return modified;
             }
@@ -93,7 +93,7 @@ namespace CalnoNia.Metrics.Services.Settings
                 if (_settings == null)
                     LoadSettings();
 
-                _settings.SubscriptionFileLastChecked = value.ToString();
+                _settings.SubscriptionFileLastChecked = value.ToString("o", CultureInfo.InvariantCulture);
 
                 SaveSettings();
             }
