@@ -39,6 +39,7 @@ namespace Evritra.AppProvisioningPlugin.Tests
         internal static readonly string Device = new string('a', 64);
         internal static readonly string OtherDevice = new string('b', 64);
         internal static readonly string ReportDevice = new string('c', 64);
+        internal static readonly string PhotoDevice = new string('d', 64);
         internal const string SampleL1 = "0a1b2c3d4e5f60718293a4b5c6d7e8f9";
         internal const string SampleModule = "11112222333344445555666677778888";
         internal const string UserL1 = "5f4dcc3b5aa765d61d8327deb882cf99";
@@ -77,7 +78,7 @@ namespace Evritra.AppProvisioningPlugin.Tests
                 ["provisioning"] = new JObject
                 {
                     ["downloadDelayMs"] = 20,
-                    ["devices"] = new JObject { [Device] = new JArray(SampleL1, UserL1), [OtherDevice] = new JArray(), [ReportDevice] = new JArray(EmptyL1, BigL1) },
+                    ["devices"] = new JObject { [Device] = new JArray(SampleL1, UserL1), [OtherDevice] = new JArray(), [ReportDevice] = new JArray(EmptyL1, BigL1), [PhotoDevice] = new JArray(UserL1) },
                     ["software"] = new JArray(
                         Software(SampleL1, SampleModule, "system", "Sample" + Run, "evritra", "SAMPLE-1111"),
                         Software(UserL1, UserModule, "user", "Photo" + Run, "evritra", "PHOTO-2222"),
@@ -193,13 +194,16 @@ namespace Evritra.AppProvisioningPlugin.Tests
         }
 
         [Fact]
-        public void InstallWithoutFiles_IsReportedAsCancelledDownload()
+        public void InstallWithoutFilesOrCabinet_IsReportedAsCancelledDownloadOrFailedInstall()
         {
             Assert.Equal("Process Started", (string)Send("INSTALL-ENTITLEDAPPS", new { deviceId = ReportDevice, l1FruPn = EmptyL1, moduleFruPn = EmptyL1 })["Message"]);
 
             var progress = WaitForProgress(EmptyL1, EmptyL1, p => true);
             Assert.Equal(3, (int)progress["status"]);
             Assert.Equal((int)AppStep.DOWNLOAD, (int)progress["step"]);
+
+            Assert.Equal("Process Started", (string)Send("INSTALL-ENTITLEDAPPS", new { deviceId = PhotoDevice, l1FruPn = UserL1, moduleFruPn = UserModule })["Message"]);
+            Assert.Equal(-1, (int)WaitForProgress(UserL1, UserModule, p => (int)p["step"] == (int)AppStep.INSTALL)["status"]);
         }
 
         [Fact]

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
+using System.Threading.Tasks;
 using Evritra.AppProvisioningPlugin.CommandHandlers.Interfaces;
 using Evritra.AppProvisioningPlugin.Extensions;
 using Evritra.AppProvisioningPlugin.Models;
@@ -98,11 +99,12 @@ namespace Evritra.AppProvisioningPlugin.CommandHandlers
                     var thread = new Thread(() => {
                         try
                         {
-                            DownloadAppAsync(deviceId, installEntitledAppsResponseBody);
+                            DownloadAppAsync(deviceId, installEntitledAppsResponseBody).GetAwaiter().GetResult();
                         }
                         catch (Exception e)
                         {
                             _pluginHostInvoker.LogMessage(1,$"\n\n{e.Message}");
+                            UpdateInstalationFailed(deviceId, installEntitledAppsResponseBody.Result.L1FruPn, installEntitledAppsResponseBody.Result.ModuleFruPn);
                         }
                     })
                     { IsBackground = true };
@@ -122,7 +124,7 @@ namespace Evritra.AppProvisioningPlugin.CommandHandlers
         /// <param name="deviceId">The ID of the device to which the App is provisioned</param>
         /// <param name="installEntitledAppsResponseBody">Response Body defined in InstallEntitledAppsResponseBody class</param>
         [ExcludeFromCodeCoverage]
-        private async void DownloadAppAsync(string deviceId, InstallEntitledAppsResponseBody installEntitledAppsResponseBody)
+        private async Task DownloadAppAsync(string deviceId, InstallEntitledAppsResponseBody installEntitledAppsResponseBody)
         {
             var l1FruPn = installEntitledAppsResponseBody.Result.L1FruPn;
             var moduleFruPn = installEntitledAppsResponseBody.Result.ModuleFruPn;
