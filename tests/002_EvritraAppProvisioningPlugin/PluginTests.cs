@@ -56,8 +56,9 @@ namespace Evritra.AppProvisioningPlugin.Tests
 
         /// <summary>
         /// Sample (system level): a cabinet with install.ps1, which leaves the marker file, and a
-        /// check script that looks for it; Photo (user level): a check script that fails; Big: a
-        /// large file served slowly; Empty: no files.
+        /// check script that looks for it, both writing more than a pipe holds; Photo (user
+        /// level): only a check script, which fails; Big: a large file served slowly; Empty: no
+        /// files.
         /// </summary>
         static PluginTests()
         {
@@ -67,9 +68,9 @@ namespace Evritra.AppProvisioningPlugin.Tests
             Directory.CreateDirectory(Path.Combine(files, SampleModule));
             Directory.CreateDirectory(Path.Combine(files, UserModule));
             Directory.CreateDirectory(Path.Combine(files, BigModule));
-            File.WriteAllText(Path.Combine(Root, "install.ps1"), "param([string]$command)\nif ($command -eq 'install') { Set-Content -Path '" + Marker + "' -Value $command }\n");
+            File.WriteAllText(Path.Combine(Root, "install.ps1"), "param([string]$command)\nif ($command -eq 'install') { Set-Content -Path '" + Marker + "' -Value $command }\n'x' * 70000\n");
             Process.Start("gcab", $"-c -n \"{Path.Combine(files, SampleModule, "Sample" + Run + ".CAB")}\" \"{Path.Combine(Root, "install.ps1")}\"").WaitForExit();
-            File.WriteAllText(Path.Combine(files, SampleModule, "Sample" + Run + ".PS1"), "if (Test-Path '" + Marker + "') { exit 0 }\nexit 1\n");
+            File.WriteAllText(Path.Combine(files, SampleModule, "Sample" + Run + ".PS1"), "'x' * 70000\nif (Test-Path '" + Marker + "') { exit 0 }\nexit 1\n");
             File.WriteAllText(Path.Combine(files, UserModule, "Photo" + Run + ".PS1"), "exit 1\n");
             File.WriteAllBytes(Path.Combine(files, BigModule, "Big" + Run + ".CAB"), new byte[3 << 20]);
 

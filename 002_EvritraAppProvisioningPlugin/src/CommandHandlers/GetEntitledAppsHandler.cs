@@ -181,8 +181,9 @@ namespace Evritra.AppProvisioningPlugin.CommandHandlers
                     {
                         //disable security policies and execute
                         string cmdLine = $"{Constants.PowerShellScriptCmdLineWithSecurityDisabled} \"{scriptFilePath}\"";
-                        var process = ProcessFactory.CreatePowershellProcess(Constants.PowerShellPath, cmdLine, Constants.CheckInstallDirectory);
+                        using var process = ProcessFactory.CreatePowershellProcess(Constants.PowerShellPath, cmdLine, Constants.CheckInstallDirectory);
                         process.Start();
+                        process.StandardOutput.ReadToEnd();
                         process.WaitForExit();
                         installed = process.ExitCode == 0;
                     }

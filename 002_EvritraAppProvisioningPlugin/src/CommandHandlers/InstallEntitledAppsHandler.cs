@@ -249,11 +249,12 @@ namespace Evritra.AppProvisioningPlugin.CommandHandlers
             {
                 try
                 {
-                    var installProcess = ProcessFactory.CreatePowershellProcess(Constants.PowerShellPath, cmdLine, destinationPath);
+                    using var installProcess = ProcessFactory.CreatePowershellProcess(Constants.PowerShellPath, cmdLine, destinationPath);
                     installProcess.Start();
-                    installProcess.WaitForExit();
+                    var stdErrorRead = installProcess.StandardError.ReadToEndAsync();
                     _pluginHostInvoker.LogMessage(3, installProcess.StandardOutput.ReadToEnd() ?? "");
-                    var stdError = installProcess.StandardError.ReadToEnd();
+                    installProcess.WaitForExit();
+                    var stdError = stdErrorRead.Result;
                     if (!string.IsNullOrEmpty(stdError))
                     {
                         _pluginHostInvoker.LogMessage(1,"Error " + stdError);
@@ -308,10 +309,10 @@ namespace Evritra.AppProvisioningPlugin.CommandHandlers
             var cmdLine = Constants.PowerShellScriptCmdLineWithSecurityDisabled + " \"" + checkFilePath + "\"";
             try
             {
-                var checkProcess = ProcessFactory.CreatePowershellProcess(Constants.PowerShellPath, cmdLine, downloadDirectory);
+                using var checkProcess = ProcessFactory.CreatePowershellProcess(Constants.PowerShellPath, cmdLine, downloadDirectory);
                 checkProcess.Start();
-                checkProcess.WaitForExit();
                 var output = checkProcess.StandardOutput.ReadToEnd();
+                checkProcess.WaitForExit();
                 if (checkProcess.ExitCode != 0)
                 {
                     _pluginHostInvoker.LogMessage(4,"Not Installed: " + output);
