@@ -170,7 +170,7 @@ namespace Evritra.AppProvisioningPlugin.Tests
         [Fact]
         public void ProgressReports_ReachTheBackendUntilCleared()
         {
-            const string date = "2024-01-02T03:04:05-05:00";
+            const string date = "2024-01-02T03:04:05+08:00";
             Send("DOWNLOADPROGRESS", new { deviceId = ReportDevice, l1FruPn = SampleL1, moduleFruPn = SampleModule, action = 0, fileName = "SampleApp.CAB", progress = 40, custDeviceDate = date });
             var reports = Result(Send("INSTALLPROGRESS", new { deviceId = ReportDevice, l1FruPn = SampleL1, moduleFruPn = SampleModule, action = 2, custDeviceDate = date }))["reports"];
 
@@ -220,6 +220,7 @@ namespace Evritra.AppProvisioningPlugin.Tests
             Assert.False(Directory.Exists(Path.Combine(DownloadDirectory, "Sample" + Run)));
             var reports = Result(Send("INSTALLPROGRESS", new { deviceId = Device, l1FruPn = SampleL1, moduleFruPn = SampleModule, action = 1, custDeviceDate = "2024-01-02T03:04:05-05:00" }))["reports"];
             Assert.Equal(new[] { 0, 2, 1 }, reports.Select(r => (int)r["parameters"]["action"]));
+            Assert.All(reports.Take(2), r => Assert.InRange(DateTimeOffset.Parse((string)r["parameters"]["custDeviceDate"]), DateTimeOffset.Now.AddMinutes(-1), DateTimeOffset.Now));
         }
 
         [Fact]

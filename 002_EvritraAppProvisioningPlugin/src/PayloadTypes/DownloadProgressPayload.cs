@@ -1,14 +1,15 @@
 using Evritra.AppProvisioningPlugin.PayloadTypes.ParametersTypes;
 using Newtonsoft.Json;
 using System;
+using System.Globalization;
 
 namespace Evritra.AppProvisioningPlugin.PayloadTypes
 {
     public class DownloadProgressPayload : BasePayload<DownloadProgressParameters>
     {
         /// <summary>
-        /// Builds a progress report from live values; CustDeviceDate is stamped from the current
-        /// UTC time.
+        /// Builds a progress report from live values; CustDeviceDate is stamped with the device's
+        /// current local time and its UTC offset.
         /// </summary>
         public DownloadProgressPayload(int downloadStatus, string deviceId, string filename, string l1FruPn, string moduleFruPn, int progress, string message = "")
         {
@@ -16,7 +17,7 @@ namespace Evritra.AppProvisioningPlugin.PayloadTypes
             Parameters = new DownloadProgressParameters
             {
                 Action = downloadStatus,
-                CustDeviceDate = DateTime.UtcNow.ToString("yyyy-MM-ddThh:mm:ss-ff:ff"),
+                CustDeviceDate = DateTimeOffset.Now.ToString("yyyy-MM-ddTHH:mm:sszzz", CultureInfo.InvariantCulture),
                 DeviceId = deviceId,
                 FileName = filename,
                 L1FruPn = l1FruPn,

@@ -1,6 +1,7 @@
 using Evritra.AppProvisioningPlugin.PayloadTypes.ParametersTypes;
 using Newtonsoft.Json;
 using System;
+using System.Globalization;
 
 namespace Evritra.AppProvisioningPlugin.PayloadTypes
 {
@@ -19,13 +20,12 @@ namespace Evritra.AppProvisioningPlugin.PayloadTypes
             // Set payload type
             Type = "installProgress";
 
-            // The time is UTC, but "hh" is a 12-hour field and "-ff:ff" repeats the hundredths of
-            // a second. For 14:05:09.37 UTC the result is "…T02:05:09-37:37", not the offset form
-            // the parameter docs describe.
+            // The device's local time with its UTC offset, e.g. "2024-01-02T14:05:09-05:00", the
+            // form the parameter docs describe.
             Parameters = new InstallProgressParameters
             {
                 Action = installStatus,
-                CustDeviceDate = DateTime.UtcNow.ToString("yyyy-MM-ddThh:mm:ss-ff:ff"),
+                CustDeviceDate = DateTimeOffset.Now.ToString("yyyy-MM-ddTHH:mm:sszzz", CultureInfo.InvariantCulture),
                 DeviceId = deviceId,
                 L1FruPn = l1FruPn,
                 ModuleFruPn = moduleFruPn,

@@ -20,7 +20,7 @@ namespace Evritra.AppProvisioningPlugin.Validations
             RuleFor(parameters => parameters.FileName).NotEmpty().WithMessage("The fileName parameter is empty.");
             RuleFor(parameters => parameters.Progress).InclusiveBetween(0, 100).WithMessage("The progress parameter is invalid.");
             RuleFor(parameters => parameters.CustDeviceDate).NotEmpty().WithMessage("The custDeviceDate parameter is empty.");
-            RuleFor(parameters => parameters.CustDeviceDate).Matches(@"\d{4}-\d{2}-\d{2}T\d{2}:\d{2}:\d{2}-\d{2}:\d{2}").WithMessage("The custDeviceDate parameter is invalid.");
+            RuleFor(parameters => parameters.CustDeviceDate).Matches(@"\d{4}-\d{2}-\d{2}T\d{2}:\d{2}:\d{2}[+-]\d{2}:\d{2}").WithMessage("The custDeviceDate parameter is invalid.");
         }
     }
 }

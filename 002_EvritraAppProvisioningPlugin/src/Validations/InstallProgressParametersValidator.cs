@@ -20,9 +20,9 @@ namespace Evritra.AppProvisioningPlugin.Validations
             // fails even though the property may hold a wider type.
             RuleFor(parameters => parameters.Action).InclusiveBetween(short.MinValue, short.MaxValue).WithMessage("The action parameter is invalid.");
             RuleFor(parameters => parameters.CustDeviceDate).NotEmpty().WithMessage("The custDeviceDate parameter is empty.");
-            // Expects a local time with a negative offset only, for example
-            // 2000-01-02T03:04:05-05:00; a positive offset such as +08:00 does not match.
-            RuleFor(parameters => parameters.CustDeviceDate).Matches(@"\d{4}-\d{2}-\d{2}T\d{2}:\d{2}:\d{2}-\d{2}:\d{2}").WithMessage("The custDeviceDate parameter is invalid.");
+            // Expects a local time with its offset, for example 2000-01-02T03:04:05-05:00 or
+            // 2000-01-02T03:04:05+08:00.
+            RuleFor(parameters => parameters.CustDeviceDate).Matches(@"\d{4}-\d{2}-\d{2}T\d{2}:\d{2}:\d{2}[+-]\d{2}:\d{2}").WithMessage("The custDeviceDate parameter is invalid.");
         }
     }
 }
