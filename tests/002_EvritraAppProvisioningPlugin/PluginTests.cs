@@ -1,13 +1,17 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Linq;
 using System.Net.Sockets;
 using System.Threading;
+using System.Threading.Tasks;
 using Backend;
 using Evritra.AppProvisioningPlugin;
 using Evritra.AppProvisioningPlugin.Cryptography;
+using Evritra.AppProvisioningPlugin.ResponseTypes.ResponseBody;
+using Evritra.Managers.AppProvisioningPlugin;
 using Newtonsoft.Json.Linq;
 using UdcHost;
 using Xunit;
@@ -205,6 +209,13 @@ namespace Evritra.AppProvisioningPlugin.Tests
 
             Assert.Equal("Process Started", (string)Send("INSTALL-ENTITLEDAPPS", new { deviceId = PhotoDevice, l1FruPn = UserL1, moduleFruPn = UserModule })["Message"]);
             Assert.Equal(-1, (int)WaitForProgress(UserL1, UserModule, p => (int)p["step"] == (int)AppStep.INSTALL)["status"]);
+        }
+
+        [Fact]
+        public async Task DownloadOfFilesWithoutDeclaredSizes_Completes()
+        {
+            var file = new UdcFile { Name = "Photo" + Run + ".PS1", DownloadUrl = Server.BaseUrl + "aps/" + UserModule + "/Photo" + Run + ".PS1" };
+            Assert.True(await DownloadManager.GetInstance().DownloadSoftwareAsync(new global::AppProvisioningPlugin.Models.DownloadRequest(PhotoDevice, UserL1, UserL1, new List<UdcFile> { file })));
         }
 
         [Fact]

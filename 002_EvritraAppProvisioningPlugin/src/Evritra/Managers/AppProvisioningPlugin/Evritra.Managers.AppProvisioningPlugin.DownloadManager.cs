@@ -275,9 +275,9 @@ namespace Evritra.Managers.AppProvisioningPlugin
                 downloadRequest.FileList = downloadRequest.FileList.Where(file => file.Name.ToUpper().Contains(".PS1")).ToList();
             }
 
-            // Progress<T> posts each report through the context captured here, so updates may
-            // arrive after the run has ended.
-            IProgress<double> overallProgress = new Progress<double>(downloadProgress =>
+            // Each report is recorded at once on the downloading thread, so none can arrive after
+            // the run has ended.
+            Action<double> overallProgress = downloadProgress =>
             {
                 //report
                 AppProgress currentProgress = new AppProgress
@@ -289,13 +289,14 @@ namespace Evritra.Managers.AppProvisioningPlugin
                     Step = AppStep.DOWNLOAD
                 };
                 PluginState.GetInstance().SetAppProgress(currentProgress);
-            });
+            };
+            //create cancellation val
+            var cancellationTokenSource = new CancellationTokenSource();
             try
             {
-                //create cancellation val
-                _cancellationTokenSource = new CancellationTokenSource();
+                _cancellationTokenSource = cancellationTokenSource;
                 // The overall fraction is based on the declared sizes, e.g. files of 100 and 300
-                // bytes give a total of 400; a zero total makes the fraction NaN or infinite.
+                // bytes give a total of 400; a zero total leaves it at 0.
                 long totalSize = downloadRequest.FileList.Sum(x => x.Size);
                 long totalBytesDownloaded = 0;
 
@@ -307,14 +308,14 @@ namespace Evritra.Managers.AppProvisioningPlugin
                 {
                     // Every file starts at once and all share one token, so a single cancel stops
                     // them all.
-                    return DownloadFileAsync(request, request.Name.ToUpper().Contains(".PS1"), overallProgress, _cancellationTokenSource.Token, (size, fileName, fileProgress) =>
+                    return DownloadFileAsync(request, request.Name.ToUpper().Contains(".PS1"), null, cancellationTokenSource.Token, (size, fileName, fileProgress) =>
                     {
 
                         // Callbacks from parallel downloads run concurrently, so the byte total is
                         // updated atomically.
                         Interlocked.Add(ref totalBytesDownloaded, size);
-                        var totalProgress = (double)totalBytesDownloaded / totalSize;
-                        overallProgress.Report(totalProgress);
+                        var totalProgress = totalSize > 0 ? (double)totalBytesDownloaded / totalSize : 0;
+                        overallProgress(totalProgress);
                         DateTime currentTime = DateTime.Now;
                         // Logs at most once every 250 seconds, plus at file or total completion;
                         // lastTimeProgressUpdate is not synchronised between files.
@@ -393,10 +394,13 @@ namespace Evritra.Managers.AppProvisioningPlugin
             }
             finally
             {
-                // The finally runs on every path, so no client or token source outlives the run.
-                _httpClients.Clear();
-                _cancellationTokenSource?.Dispose();
-                _cancellationTokenSource = null;
+                // The finally runs on every path, so no client or token source outlives the run; a
+                // run started after a cancel keeps its own.
+                if (Interlocked.CompareExchange(ref _cancellationTokenSource, null, cancellationTokenSource) == cancellationTokenSource)
+                {
+                    _httpClients.Clear();
+                }
+                cancellationTokenSource.Dispose();
             }
 
             return !_downloadCancelled;
