@@ -245,6 +245,24 @@ namespace Evritra.AppProvisioningPlugin.Tests
         }
 
         [Fact]
+        public async Task RemovingAFolderThatCannotBeDeleted_Ends()
+        {
+            var file = Path.Combine(Root, "kept", "file");
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllText(file, "");
+            Process.Start("chattr", "+i " + file).WaitForExit();
+            try
+            {
+                var removal = Task.Run(() => DownloadManager.GetInstance().RemoveInstallFiles(Path.GetDirectoryName(file)));
+                Assert.Same(removal, await Task.WhenAny(removal, Task.Delay(10000)));
+            }
+            finally
+            {
+                Process.Start("chattr", "-i " + file).WaitForExit();
+            }
+        }
+
+        [Fact]
         public void CancelDownload_StopsASlowDownload()
         {
             Assert.Equal("Process Started", (string)Send("INSTALL-ENTITLEDAPPS", new { deviceId = ReportDevice, l1FruPn = BigL1, moduleFruPn = BigModule })["Message"]);

@@ -413,9 +413,9 @@ namespace Evritra.Managers.AppProvisioningPlugin
         public void RemoveInstallFiles(string directory)
         {
             
-            // The loop continues until the folder is gone or found in use; an IOException with
-            // other text repeats immediately with no delay.
-            while (Directory.Exists(directory))
+            // The loop continues until the folder is gone or found in use, at most ten times; an
+            // IOException with other text repeats immediately with no delay.
+            for (var attempt = 0; attempt < 10 && Directory.Exists(directory); attempt++)
             {
                 try
                 {
