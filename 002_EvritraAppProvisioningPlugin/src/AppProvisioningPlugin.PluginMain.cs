@@ -52,7 +52,7 @@ namespace Evritra.AppProvisioningPlugin
 			{
 				// Commands are matched case-insensitively; every handler receives the raw JSON
 				// string.
-				switch (command.ToUpper())
+				switch (command.ToUpperInvariant())
 				{
 					case "IS-ENTITLED":
 						{

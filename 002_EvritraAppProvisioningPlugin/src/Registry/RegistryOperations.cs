@@ -136,7 +136,7 @@ namespace Evritra.AppProvisioningPlugin.Registry
             // process runs as 32-bit.
             using (RegistryKey baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64))
             {
-                baseKey.CreateSubKey(RegistryKeyName);
+                baseKey.CreateSubKey(RegistryKeyName)?.Dispose();
             }
         }
 
