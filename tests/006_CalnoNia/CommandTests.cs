@@ -1,3 +1,4 @@
+using System.IO;
 using CalnoNia.CommandHandlers;
 using CalnoNia.EvritraOOBE;
 using Microsoft.Win32;
@@ -48,6 +49,29 @@ namespace CalnoNia.Tests
             Assert.Equal("false", (string)Machine.Reply(reply, "IsOOBEProcessed"));
             Assert.Equal("true", (string)Machine.Reply(reply, "IsUserConsentForRegistrationAndLIDChecked"));
             Assert.Equal("true", Machine.Get("UserChoice_CheckboxLID"));
+        }
+
+        [Fact]
+        public void CheckboxStates_FollowTheSavedChoicesOrStayUnknown()
+        {
+            string choices = Path.Combine(Machine.InfoDir, "userchoices.xml");
+            File.Move(choices, choices + ".away");
+            try
+            {
+                Assert.Equal(OobeInfo.OOBEXmlResult.Unknown, new OobeInfo(true).UserChoice_Checkbox_LID);
+            }
+            finally
+            {
+                File.Move(choices + ".away", choices);
+            }
+            Registry.HKLM.Set(Machine.PluginKey, new[] { "UserChoice_CheckboxLID", "UserChoice_CheckboxMarkOpt", "UserChoice_CheckboxProtectStuff", "UserChoice_CheckboxDataCollection" },
+                new[] { "true", "false", "not offered", "true" }, RegistryValueKind.String);
+
+            var saved = new OobeInfo();
+
+            Assert.Equal(OobeInfo.OOBEXmlResult.Checked, saved.UserChoice_Checkbox_LID);
+            Assert.Equal(OobeInfo.OOBEXmlResult.Unchecked, saved.UserChoice_Checkbox_MarketOpt);
+            Assert.Equal(OobeInfo.OOBEXmlResult.NotFound, saved.UserChoice_Checkbox_Protect);
         }
 
         [Fact]

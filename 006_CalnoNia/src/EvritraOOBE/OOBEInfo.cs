@@ -194,7 +194,7 @@ namespace CalnoNia.EvritraOOBE
 		OOBEXmlResult _mUserChoiceCheckboxProtect = OOBEXmlResult.Unchecked;
 		OOBEXmlResult _mUserChoiceCheckboxTelemetry = OOBEXmlResult.Unchecked;
 		XmlDocument _xmlChoices = null;
-		Task<bool> _initOobeInfoTask = null;
+		Task<bool> _initOobeInfoTask = Task.FromResult(false);
 		readonly bool _mReloadIfEmpty = false;
 		string _userChoiceCheckboxLIDValue = "unknown";
 		string _userChoiceCheckboxMarketOptValue = "unknown";
@@ -635,6 +635,7 @@ namespace CalnoNia.EvritraOOBE
 						{
 							_userChoiceCheckboxTelemetryValue = strUserChoice_checkboxTelemetry;
 						}
+						SetOOBEXMlValues();
 					}
 				}
 				// On the registry path this is always false. Only the XML path reports success.
