@@ -1,4 +1,5 @@
 using System.IO;
+using System.Text.RegularExpressions;
 using CalnoNia.CommandHandlers;
 using CalnoNia.EvritraOOBE;
 using Microsoft.Win32;
@@ -72,6 +73,28 @@ namespace CalnoNia.Tests
             Assert.Equal(OobeInfo.OOBEXmlResult.Checked, saved.UserChoice_Checkbox_LID);
             Assert.Equal(OobeInfo.OOBEXmlResult.Unchecked, saved.UserChoice_Checkbox_MarketOpt);
             Assert.Equal(OobeInfo.OOBEXmlResult.NotFound, saved.UserChoice_Checkbox_Protect);
+        }
+
+        [Fact]
+        public void TwoBoxSetup_KeepsTheNamedSecondBoxsAnswer()
+        {
+            string oobe = Path.Combine(Machine.InfoDir, "oobe.xml"), choices = Path.Combine(Machine.InfoDir, "userchoices.xml");
+            string[] samples = { File.ReadAllText(oobe), File.ReadAllText(choices) };
+            try
+            {
+                File.WriteAllText(oobe, Regex.Replace(samples[0], "<checkbox3>.*", "").Replace("<checkbox2>", "<checkbox2 name=\"thirdparty\">"));
+                File.WriteAllText(choices, Regex.Replace(samples[1], "<checkbox3>.*", "").Replace("true</value></checkbox2>", "true</value><label>McAfee</label></checkbox2>"));
+
+                var info = new OobeInfo(true);
+
+                Assert.Equal(OobeInfo.OOBEXmlResult.Checked, info.UserChoice_Checkbox_Protect);
+                Assert.Equal(OobeInfo.OOBEXmlResult.NotFound, info.UserChoice_Checkbox_Telemetry);
+            }
+            finally
+            {
+                File.WriteAllText(oobe, samples[0]);
+                File.WriteAllText(choices, samples[1]);
+            }
         }
 
         [Fact]

@@ -915,8 +915,7 @@ namespace CalnoNia.EvritraOOBE
 			if (_userChoiceCheckboxProtectStuffValue == "true" || _userChoiceCheckboxProtectStuffValue == "false")
 			{
 				// If Lable of xml has no "McAfee", it means no McAfee information.
-				var strLabel = string.Empty;
-				AnalyzeXmlValue(xmlInfo, "/FirstExperience/oobe/oem/registration/checkbox2", xmlChoices, "/oobe/oemdata/checkbox2/label", ref strLabel);
+				var strLabel = xmlChoices.SelectSingleNode("/oobe/oemdata/checkbox2/label")?.InnerText;
 				if (string.IsNullOrEmpty(strLabel) || -1 == strLabel.IndexOf("mcafee", StringComparison.InvariantCultureIgnoreCase))
 				{
 					return true;
