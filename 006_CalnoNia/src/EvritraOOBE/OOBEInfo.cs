@@ -1023,9 +1023,11 @@ namespace CalnoNia.EvritraOOBE
 				{
 
 					_xmlChoices = new XmlDocument();
-					XmlTextReader reader = new XmlTextReader(UserChoicesXMLFile);
-					reader.XmlResolver = null;
-					_xmlChoices.Load(reader);
+					using (XmlTextReader reader = new XmlTextReader(UserChoicesXMLFile))
+					{
+						reader.XmlResolver = null;
+						_xmlChoices.Load(reader);
+					}
 
 					//read customerinfo
 					_userChoiceCheckboxLIDValue = "not offered";
@@ -1080,7 +1082,6 @@ namespace CalnoNia.EvritraOOBE
 						}
 					}
 
-					reader.Close();
 					customerInfoList = null;
 					_xmlChoices = null;
 
