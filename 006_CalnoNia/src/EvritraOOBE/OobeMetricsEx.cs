@@ -40,15 +40,15 @@ namespace CalnoNia.EvritraOOBE
         }
         /// <summary>
         /// Double-checked lock, so only one instance is built when threads race. If the constructor
-        /// failed, the broken instance is still cached for the life of the process.
+        /// failed, the next call builds a new instance.
         /// </summary>
         public static OobeMetricsEx GetInstance()
         {
-            if (mInstance == null)
+            if (mInstance?._mMetrics == null)
             {
                 lock (MLock)
                 {
-                    if (mInstance == null)
+                    if (mInstance?._mMetrics == null)
                     {
                         mInstance = new OobeMetricsEx();
                     }
