@@ -14,7 +14,7 @@ namespace CalnoNia.EvritraOOBE
         /// the two together or reports are posted under one suite and labelled with another.
         /// </summary>
         public const string DefaultPostDataUrl = "https://s.metrics.example/b/ss/lenovoinnovappsprod/6";
-        public const string DefaultPostDataUrlDEV = "https://s.metrics.example/b/ss/lenovoinnovappsprod/6";
+        public const string DefaultPostDataUrlDEV = "https://s.metrics.example/b/ss/" + EvritraReportSuiteDEV + "/6";
         public const string EvritraReportSuite = "lenovoinnovappsprod";
         public const string EvritraReportSuiteDEV = "lenovoinnovappsdev";
         /// <summary>
