@@ -597,7 +597,7 @@ namespace CalnoNia.EvritraOOBE
 
         /// <summary>
         /// Returns true when the given email should be sent again: nothing stored yet, or the
-        /// stored email is not a substring of this one. An empty input always returns false.
+        /// stored email differs from this one. An empty input always returns false.
         /// </summary>
         public static bool GetMarketingOptProcessEmail(string email)
         {
@@ -607,7 +607,7 @@ namespace CalnoNia.EvritraOOBE
                 if (!string.IsNullOrEmpty(email))
                 {
                     string emailOrg = RegistryAccessEx.ReadRegistryValueFromOOBE("MarketOptEmail");
-                    if (string.IsNullOrEmpty(emailOrg) || (!email.Contains(emailOrg))) bRet = true;
+                    if (string.IsNullOrEmpty(emailOrg) || (email != emailOrg)) bRet = true;
                 }
             }
             catch (Exception ex)
