@@ -536,6 +536,7 @@ namespace CalnoNia.EvritraOOBE
                     bool postRet = CreateAccountV2("OOBEProcessed");
                     if (postRet)
                     {
+                        isSuccess = true;
                         RegistryAccessEx.DeleteRegistryValueInOOBE("PostData");
                         Logger.Info("It deletes the PostData key in registry.");
                     }
