@@ -1043,8 +1043,7 @@ namespace CalnoNia.EvritraOOBE
 
         /// <summary>
         /// Returns true, meaning "do not resend", for first boots strictly before 2017-03-20. A
-        /// missing or unparsable FirstBoot value gives false. The Days property truncates, so a
-        /// first boot later on the cut-off day itself still counts as before it.
+        /// missing or unparsable FirstBoot value gives false.
         /// </summary>
         private bool CheckIsAllowResendBlob()
         {
@@ -1056,7 +1055,7 @@ namespace CalnoNia.EvritraOOBE
                     DateTime oobeDate = DateTime.ParseExact(date, "s", CultureInfo.InvariantCulture);
                     // 3-20 is CTO cut off day
                     DateTime maxDate = DateTime.ParseExact("2017-03-20", "yyyy-MM-dd", CultureInfo.InvariantCulture);
-                    if ((maxDate - oobeDate).Days > 0)
+                    if ((maxDate - oobeDate).TotalDays > 0)
                     {
                         //It means that OOBE Day is merchandised before 3/20 cut off day
                         return true;
