@@ -14,7 +14,7 @@ namespace OpenMySoftwareProxy
             // Clearing first means every value under the key comes from this run only.
             RegistryHelper.ClearOpenMySoftwareRegistry();
 
-            int retrunCode = 0;
+            int returnCode = 0;
 
             // Arguments are logged before parsing so a malformed command line is still recorded.
             RegistryHelper.SetOpenMySoftwareParams(string.Join(",", args) ?? "");
@@ -33,7 +33,7 @@ namespace OpenMySoftwareProxy
 
                     if (!hadPopup)
                     {
-                        retrunCode = LaunchHelper.LaunchOpenMySoftware(appTagName);
+                        returnCode = LaunchHelper.LaunchOpenMySoftware(appTagName);
                         RegistryHelper.SetOpenMySoftwareResult($"Sucess_{DateTime.Now:s}");
                     }
                     else
@@ -67,13 +67,13 @@ namespace OpenMySoftwareProxy
             }
             catch (Exception ex)
             {
-                retrunCode = 1;
+                returnCode = 1;
                 RegistryHelper.SetOpenMySoftwareError(ex.Message ?? "");
             }
 
-            RegistryHelper.SetOpenMySoftwareExitCode($"{retrunCode}");
+            RegistryHelper.SetOpenMySoftwareExitCode($"{returnCode}");
 
-            return retrunCode;
+            return returnCode;
         }
     }
 }
