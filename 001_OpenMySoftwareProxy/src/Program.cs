@@ -28,12 +28,12 @@ namespace OpenMySoftwareProxy
                 {
                     // These parses throw on bad text; the catch below turns that into exit code 1
                     // plus an Error entry.
-                    var hadPopup = bool.Parse(args[0]);
-                    var appTagName = (AppTag)Enum.Parse(typeof(AppTag), args[1], true);
+                    var showPopup = bool.Parse(args[0]);
+                    var appTag = (AppTag)Enum.Parse(typeof(AppTag), args[1], true);
 
-                    if (!hadPopup)
+                    if (!showPopup)
                     {
-                        returnCode = LaunchHelper.LaunchOpenMySoftware(appTagName);
+                        returnCode = LaunchHelper.LaunchOpenMySoftware(appTag);
                         RegistryHelper.SetOpenMySoftwareResult($"Sucess_{DateTime.Now:s}");
                     }
                     else
@@ -51,7 +51,7 @@ namespace OpenMySoftwareProxy
                             app.InitializeComponent();
                             var mainWindow = new MainWindow();
                             var mainViewModel = new MainViewModel();
-                            mainViewModel.Initialize(pageType, appTagName);
+                            mainViewModel.Initialize(pageType, appTag);
                             mainWindow.DataContext = mainViewModel;
                             // Blocks until the window closes. The window writes Result, and this
                             // path exits 0 whatever the launch returned.
