@@ -1,4 +1,4 @@
-using AppProEvritra.AppProvisioningPlugin.PayloadTypes.ParametersTypes;
+using Evritra.AppProvisioningPlugin.PayloadTypes.ParametersTypes;
 using Newtonsoft.Json;
 
 namespace Evritra.AppProvisioningPlugin.PayloadTypes

@@ -1,5 +1,5 @@
 using FluentValidation;
-using AppProEvritra.AppProvisioningPlugin.PayloadTypes.ParametersTypes;
+using Evritra.AppProvisioningPlugin.PayloadTypes.ParametersTypes;
 
 namespace Evritra.AppProvisioningPlugin.Validations
 {

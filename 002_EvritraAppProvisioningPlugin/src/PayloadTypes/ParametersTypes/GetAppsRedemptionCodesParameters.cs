@@ -1,7 +1,6 @@
-using Evritra.AppProvisioningPlugin.PayloadTypes.ParametersTypes;
 using Newtonsoft.Json;
 
-namespace AppProEvritra.AppProvisioningPlugin.PayloadTypes.ParametersTypes
+namespace Evritra.AppProvisioningPlugin.PayloadTypes.ParametersTypes
 {
     public class GetAppsRedemptionCodesParameters : BaseParameter
     {
