@@ -10,6 +10,7 @@ using System.Threading.Tasks;
 using Backend;
 using Evritra.AppProvisioningPlugin;
 using Evritra.AppProvisioningPlugin.Cryptography;
+using Evritra.AppProvisioningPlugin.Models;
 using Evritra.AppProvisioningPlugin.ResponseTypes.ResponseBody;
 using Evritra.Managers.AppProvisioningPlugin;
 using Newtonsoft.Json.Linq;
@@ -215,7 +216,7 @@ namespace Evritra.AppProvisioningPlugin.Tests
         public async Task DownloadOfFilesWithoutDeclaredSizes_Completes()
         {
             var file = new UdcFile { Name = "Photo" + Run + ".PS1", DownloadUrl = Server.BaseUrl + "aps/" + UserModule + "/Photo" + Run + ".PS1" };
-            Assert.True(await DownloadManager.GetInstance().DownloadSoftwareAsync(new global::AppProvisioningPlugin.Models.DownloadRequest(PhotoDevice, UserL1, UserL1, new List<UdcFile> { file })));
+            Assert.True(await DownloadManager.GetInstance().DownloadSoftwareAsync(new DownloadRequest(PhotoDevice, UserL1, UserL1, new List<UdcFile> { file })));
         }
 
         [Fact]

@@ -1,4 +1,4 @@
-using AppProvisioningPlugin.Models;
+using Evritra.AppProvisioningPlugin.Models;
 using Evritra.AppProvisioningPlugin.Cryptography;
 using Evritra.AppProvisioningPlugin.Extensions;
 using Evritra.AppProvisioningPlugin.PayloadTypes;

@@ -20,7 +20,6 @@ using Newtonsoft.Json.Linq;
 using System.Linq;
 using System.Text;
 using System.Diagnostics.CodeAnalysis;
-using AppProvisioningPlugin.Models;
 
 namespace Evritra.AppProvisioningPlugin.CommandHandlers
 {

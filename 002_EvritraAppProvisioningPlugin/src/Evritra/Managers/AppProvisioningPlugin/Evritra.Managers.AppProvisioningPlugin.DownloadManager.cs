@@ -246,7 +246,7 @@ namespace Evritra.Managers.AppProvisioningPlugin
         /// Downloads the software based on information available in the download request
         /// </summary>
         [ExcludeFromCodeCoverage]
-        public async Task<bool> DownloadSoftwareAsync(global::AppProvisioningPlugin.Models.DownloadRequest downloadRequest, bool checkInstallOnly = false)
+        public async Task<bool> DownloadSoftwareAsync(DownloadRequest downloadRequest, bool checkInstallOnly = false)
         {
             // Only one run at a time; a second request returns false without touching the running
             // one.

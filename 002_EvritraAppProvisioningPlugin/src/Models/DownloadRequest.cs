@@ -1,7 +1,7 @@
 using Evritra.AppProvisioningPlugin.ResponseTypes.ResponseBody;
 using System.Collections.Generic;
 
-namespace AppProvisioningPlugin.Models
+namespace Evritra.AppProvisioningPlugin.Models
 {
     /// <summary>
     /// Carries the device and part numbers that key progress records in plugin state, plus the
