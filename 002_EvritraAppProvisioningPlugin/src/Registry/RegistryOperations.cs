@@ -1,7 +1,6 @@
 using Microsoft.Win32;
 using System;
 using System.Diagnostics.CodeAnalysis;
-using LogMessageType = Evritra.AppProvisioningPlugin.LogSeverity;
 
 namespace Evritra.AppProvisioningPlugin.Registry
 {
@@ -33,19 +32,19 @@ namespace Evritra.AppProvisioningPlugin.Registry
             {
                 if (!CheckRegistry())
                 {
-                    pluginHostInvoker.LogMessage((int)LogMessageType.Info, "Resgistry not found..");
+                    pluginHostInvoker.LogMessage((int)LogSeverity.Info, "Resgistry not found..");
                     CreateRegistryKey();
-                    pluginHostInvoker.LogMessage((int)LogMessageType.Info, String.Format("Registry Key created at {0}.", RegistryKeyName));
+                    pluginHostInvoker.LogMessage((int)LogSeverity.Info, String.Format("Registry Key created at {0}.", RegistryKeyName));
                 }
             }
             catch (Exception ex)
             {
                 // A failure to create the key is only logged; the null check below then skips
                 // every write.
-                pluginHostInvoker.LogMessage((int)LogMessageType.Info, ex.Message);
+                pluginHostInvoker.LogMessage((int)LogSeverity.Info, ex.Message);
             }
 
-            pluginHostInvoker.LogMessage((int)LogMessageType.Info, "Updating registry values.");
+            pluginHostInvoker.LogMessage((int)LogSeverity.Info, "Updating registry values.");
 
             using (RegistryKey key = GetKey(RegistryKeyName))
             {
@@ -55,11 +54,11 @@ namespace Evritra.AppProvisioningPlugin.Registry
                     {
                         key.SetValue("UdcVersion", PluginState.GetInstance().UdcVersion, RegistryValueKind.String);
                         key.SetValue("Status", 1, RegistryValueKind.DWord);
-                        pluginHostInvoker.LogMessage((int)LogMessageType.Info, "Registry values initialized.");
+                        pluginHostInvoker.LogMessage((int)LogSeverity.Info, "Registry values initialized.");
                     }
                     catch (Exception ex)
                     {
-                        pluginHostInvoker.LogMessage((int)LogMessageType.Info, "RegistryOperations Error:" + ex.Message);
+                        pluginHostInvoker.LogMessage((int)LogSeverity.Info, "RegistryOperations Error:" + ex.Message);
                     }
 
                     using (RegistryKey keyUdc = GetKey(RegistryKeyNameUdc))
@@ -69,11 +68,11 @@ namespace Evritra.AppProvisioningPlugin.Registry
                             // keyUdc is null if the UDC key is absent; the resulting exception is
                             // caught and logged here.
                             keyUdc.SetValue("extension-support", 1, RegistryValueKind.DWord);
-                            pluginHostInvoker.LogMessage((int)LogMessageType.Info, "UDC extension-support registry values initialized.");
+                            pluginHostInvoker.LogMessage((int)LogSeverity.Info, "UDC extension-support registry values initialized.");
                         }
                         catch (Exception ex)
                         {
-                            pluginHostInvoker.LogMessage((int)LogMessageType.Info, "RegistryOperations Error set UDC:" + ex.Message);
+                            pluginHostInvoker.LogMessage((int)LogSeverity.Info, "RegistryOperations Error set UDC:" + ex.Message);
                         }
 
                         // Opened even if the previous write failed, so one key's failure does not
@@ -84,18 +83,18 @@ namespace Evritra.AppProvisioningPlugin.Registry
                             {
                                 if (udcKeyOnArm == null)
                                 {
-                                    pluginHostInvoker.LogMessage((int)LogMessageType.Info, String.Format("Set extension-support registry on arm machine failed! Not found {0}.", RegistryKetNameUdcOnArm));
+                                    pluginHostInvoker.LogMessage((int)LogSeverity.Info, String.Format("Set extension-support registry on arm machine failed! Not found {0}.", RegistryKetNameUdcOnArm));
 
                                     // Leaving early is safe because this is the last step; the
                                     // using blocks still dispose their keys.
                                     return;
                                 }
                                 udcKeyOnArm.SetValue("extension-support", 1, RegistryValueKind.DWord);
-                                pluginHostInvoker.LogMessage((int)LogMessageType.Info, "Set extension-support registry on arm machine success! ");
+                                pluginHostInvoker.LogMessage((int)LogSeverity.Info, "Set extension-support registry on arm machine success! ");
                             }
                             catch (Exception ex)
                             {
-                                pluginHostInvoker.LogMessage((int)LogMessageType.Info, "Set extension-support registry on arm machine failed! error: " + ex.Message);
+                                pluginHostInvoker.LogMessage((int)LogSeverity.Info, "Set extension-support registry on arm machine failed! error: " + ex.Message);
                             }
                         }
                     }
@@ -118,11 +117,11 @@ namespace Evritra.AppProvisioningPlugin.Registry
                         try
                         {
                             key.SetValue("Status", 0, RegistryValueKind.DWord);
-                            pluginHostInvoker.LogMessage((int)LogMessageType.Info, "Registry values deinitialized.");
+                            pluginHostInvoker.LogMessage((int)LogSeverity.Info, "Registry values deinitialized.");
                         }
                         catch (Exception ex)
                         {
-                            pluginHostInvoker.LogMessage((int)LogMessageType.Info, ex.Message);
+                            pluginHostInvoker.LogMessage((int)LogSeverity.Info, ex.Message);
                         }
                     }
                 }
