@@ -18,7 +18,7 @@ namespace Evritra.AppProvisioningPlugin.Registry
         /// This constant uses single backslashes and the WOW6432Node path that 32-bit software sees
         /// on a 64-bit view.
         /// </summary>
-        const string RegistryKetNameUdcOnArm = @"SOFTWARE\WOW6432Node\Evritra\UDC";
+        const string RegistryKeyNameUdcOnArm = @"SOFTWARE\WOW6432Node\Evritra\UDC";
 
         /// <summary>
         /// Marks the plugin as running: creates its key if missing, then writes the version and
@@ -77,13 +77,13 @@ namespace Evritra.AppProvisioningPlugin.Registry
 
                         // Opened even if the previous write failed, so one key's failure does not
                         // stop the other.
-                        using (RegistryKey udcKeyOnArm = GetKey(RegistryKetNameUdcOnArm))
+                        using (RegistryKey udcKeyOnArm = GetKey(RegistryKeyNameUdcOnArm))
                         {
                             try
                             {
                                 if (udcKeyOnArm == null)
                                 {
-                                    pluginHostInvoker.LogMessage((int)LogSeverity.Info, String.Format("Set extension-support registry on arm machine failed! Not found {0}.", RegistryKetNameUdcOnArm));
+                                    pluginHostInvoker.LogMessage((int)LogSeverity.Info, String.Format("Set extension-support registry on arm machine failed! Not found {0}.", RegistryKeyNameUdcOnArm));
 
                                     // Leaving early is safe because this is the last step; the
                                     // using blocks still dispose their keys.
