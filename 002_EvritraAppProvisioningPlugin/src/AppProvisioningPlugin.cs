@@ -39,7 +39,7 @@ namespace Evritra.AppProvisioningPlugin
 
 		public string OnNotification(string command, string data)
 		{
-			_pluginHostInvoker.LogMessage((int)LogSeverity.Information, "Received notification. Command: " + command + ", Data: " + data + ".");
+			_pluginHostInvoker.LogMessage((int)LogSeverity.Info, "Received notification. Command: " + command + ", Data: " + data + ".");
 			if (string.IsNullOrEmpty(command))
 			{
 				return "Invalid command";
@@ -116,7 +116,7 @@ namespace Evritra.AppProvisioningPlugin
 
 		public void Stop()
 		{
-			_pluginHostInvoker.LogMessage((int)LogSeverity.Information, "Stop message received by " + typeof(AppProvisioningPlugin).Name);
+			_pluginHostInvoker.LogMessage((int)LogSeverity.Info, "Stop message received by " + typeof(AppProvisioningPlugin).Name);
 			isPluginStopped = true;
 			RegistryOperations.StopRegistry(_pluginHostInvoker);
 		}

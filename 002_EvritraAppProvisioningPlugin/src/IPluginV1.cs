@@ -8,7 +8,6 @@ namespace Evritra.AppProvisioningPlugin
         Error = 1,
         Warning = 2,
         Info = 3,
-        Information = Info,
         Debug = 4
     }
 

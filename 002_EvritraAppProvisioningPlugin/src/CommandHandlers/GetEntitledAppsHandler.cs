@@ -24,7 +24,7 @@ namespace Evritra.AppProvisioningPlugin.CommandHandlers
 
         public override string HandleCommand(string data)
         {
-            _pluginHostInvoker.LogMessage((int)LogSeverity.Information, "Executing command: Get-EntitledApps ...");
+            _pluginHostInvoker.LogMessage((int)LogSeverity.Info, "Executing command: Get-EntitledApps ...");
 
             var payload = new GetEntitledAppsPayload(data, eccKeys.PublicKey, PluginState.GetInstance().UdcVersion);
             var validator = new GetEntitledAppsParametersValidator();

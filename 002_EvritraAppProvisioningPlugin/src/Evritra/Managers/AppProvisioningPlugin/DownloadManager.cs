@@ -156,7 +156,7 @@ namespace Evritra.Managers.AppProvisioningPlugin
                 Directory.CreateDirectory(_currentFileDownloadDirectory);
             }
 
-            _pluginHostInvoker.LogMessage((int)LogSeverity.Information, "Downloading file [" + file.Name + "] to '" + fileDownloadPath + "'");
+            _pluginHostInvoker.LogMessage((int)LogSeverity.Info, "Downloading file [" + file.Name + "] to '" + fileDownloadPath + "'");
 
             using (HttpClient httpClient = new HttpClient())
             {
@@ -230,7 +230,7 @@ namespace Evritra.Managers.AppProvisioningPlugin
             // After a cancel the file may be partial, so the signature check is skipped.
             if (!_downloadCancelled)
             {
-                _pluginHostInvoker.LogMessage((int)LogSeverity.Information, "File [" + file.Name + "] downloaded successfully.");
+                _pluginHostInvoker.LogMessage((int)LogSeverity.Info, "File [" + file.Name + "] downloaded successfully.");
                 // Verify that the downloaded file is trusted
                 TrustStatus trustStatus = FileValidator.GetTrustStatus(fileDownloadPath);
                 if (trustStatus != TrustStatus.TRUSTED)
@@ -238,7 +238,7 @@ namespace Evritra.Managers.AppProvisioningPlugin
                     // Throw an exception, so we stop the download process and won't extract the file.
                     throw new Exception($"File is not trusted by Evritra. [Status = {trustStatus}]");
                 }
-                _pluginHostInvoker.LogMessage((int)LogSeverity.Information, $"File [{file.Name}] is {trustStatus}");
+                _pluginHostInvoker.LogMessage((int)LogSeverity.Info, $"File [{file.Name}] is {trustStatus}");
             }
         }
 
@@ -256,7 +256,7 @@ namespace Evritra.Managers.AppProvisioningPlugin
                 return false;
             }
 
-            _pluginHostInvoker.LogMessage((int)LogSeverity.Information, "Download Request: " + JsonConvert.SerializeObject(downloadRequest));
+            _pluginHostInvoker.LogMessage((int)LogSeverity.Info, "Download Request: " + JsonConvert.SerializeObject(downloadRequest));
             if (downloadRequest.FileList == null || downloadRequest.FileList.Count() == 0)
             {
                 return false;
@@ -419,7 +419,7 @@ namespace Evritra.Managers.AppProvisioningPlugin
             {
                 try
                 {
-                    _pluginHostInvoker.LogMessage((int)LogSeverity.Information, "Removing software install files at '" + directory + "'");
+                    _pluginHostInvoker.LogMessage((int)LogSeverity.Info, "Removing software install files at '" + directory + "'");
                     Directory.Delete(directory, true);
                 }
                 catch (IOException e)
