@@ -31,7 +31,7 @@ namespace Evritra.AppProvisioningPlugin.CommandHandlers
 
         public override string HandleCommand(string data)
         {
-            _pluginHostInvoker.LogMessage(4,"Executing command: Install-EntitledApps ...");
+            _pluginHostInvoker.LogMessage((int)LogSeverity.Debug, "Executing command: Install-EntitledApps ...");
             var payload = new InstallEntitledAppsPayload(data);
             var inputValidator = new InstallEntitledAppsParametersValidator();
             var validationResult = inputValidator.Validate(payload.Parameters);
@@ -49,13 +49,13 @@ namespace Evritra.AppProvisioningPlugin.CommandHandlers
         {
             if (DownloadManager.GetInstance().IsDownloadRunning())
             {
-                _pluginHostInvoker.LogMessage(4,"Download has already started.");
+                _pluginHostInvoker.LogMessage((int)LogSeverity.Debug, "Download has already started.");
                 var downloadAlreadyStartedResponse = new
                 {
                     Success = false,
                     Error = new { Code = 403, Source = "InstallEntitledAppdHandler", Message = "Download has already started." }
                 };
-                _pluginHostInvoker.LogMessage(4,"response = " + JsonConvert.SerializeObject(downloadAlreadyStartedResponse));
+                _pluginHostInvoker.LogMessage((int)LogSeverity.Debug, "response = " + JsonConvert.SerializeObject(downloadAlreadyStartedResponse));
                 return JsonConvert.SerializeObject(downloadAlreadyStartedResponse);
             }
 
@@ -66,11 +66,11 @@ namespace Evritra.AppProvisioningPlugin.CommandHandlers
                 var responseBodyToken = ((JObject)JsonConvert.DeserializeObject(sanitizedCommandResult ?? string.Empty))
                     .SelectToken("cppCliMessage.response.data.responseBody");
                 responseBody = responseBodyToken == null ? string.Empty : responseBodyToken.ToString(Formatting.None);
-                _pluginHostInvoker.LogMessage(4,responseBody ?? "");
+                _pluginHostInvoker.LogMessage((int)LogSeverity.Debug, responseBody ?? "");
             }
             catch (Exception e)
             {
-                _pluginHostInvoker.LogMessage(1,$"\n\n{e.Message}");
+                _pluginHostInvoker.LogMessage((int)LogSeverity.Error, $"\n\n{e.Message}");
                 return JsonConvert.SerializeObject(new
                 {
                     Success = false,
@@ -84,13 +84,13 @@ namespace Evritra.AppProvisioningPlugin.CommandHandlers
                 var appProgress = PluginState.GetInstance().GetAppProgress(installEntitledAppsResponseBody.Result.L1FruPn, installEntitledAppsResponseBody.Result.ModuleFruPn);
                 if (appProgress != null && appProgress.Step == AppStep.INSTALL && appProgress.Status == InstallStatus.InstallStarted)
                 {
-                    _pluginHostInvoker.LogMessage(4,"Install has already started.");
+                    _pluginHostInvoker.LogMessage((int)LogSeverity.Debug, "Install has already started.");
                     var installAlreadyStartedResponse = JsonConvert.SerializeObject(new
                     {
                         Success = false,
                         Error = new { Code = 403, Source = "InstallEntitledAppdHandler", Message = "Install has already started." }
                     });
-                    _pluginHostInvoker.LogMessage(4,"response = " + installAlreadyStartedResponse);
+                    _pluginHostInvoker.LogMessage((int)LogSeverity.Debug, "response = " + installAlreadyStartedResponse);
                     return installAlreadyStartedResponse;
                 }
                 else
@@ -102,7 +102,7 @@ namespace Evritra.AppProvisioningPlugin.CommandHandlers
                         }
                         catch (Exception e)
                         {
-                            _pluginHostInvoker.LogMessage(1,$"\n\n{e.Message}");
+                            _pluginHostInvoker.LogMessage((int)LogSeverity.Error, $"\n\n{e.Message}");
                             UpdateInstalationFailed(deviceId, installEntitledAppsResponseBody.Result.L1FruPn, installEntitledAppsResponseBody.Result.ModuleFruPn);
                         }
                     })
@@ -157,7 +157,7 @@ namespace Evritra.AppProvisioningPlugin.CommandHandlers
                 var downloadRequest = new DownloadRequest(deviceId, l1FruPn, moduleFruPn, installEntitledAppsResponseBody.Result.FileList.ToList());
                 var downloadResult = await  DownloadManager.GetInstance().DownloadSoftwareAsync(downloadRequest, false);
 
-                _pluginHostInvoker.LogMessage(4,$"Download Success = {downloadResult}, Download Cancelled = {DownloadManager.GetInstance().IsCancelled()}");
+                _pluginHostInvoker.LogMessage((int)LogSeverity.Debug, $"Download Success = {downloadResult}, Download Cancelled = {DownloadManager.GetInstance().IsCancelled()}");
                 if (downloadResult)
                 {
                     InstallApp(deviceId, installEntitledAppsResponseBody, l1FruPn, moduleFruPn);
@@ -179,7 +179,7 @@ namespace Evritra.AppProvisioningPlugin.CommandHandlers
             var sourcePath = Path.Combine(destinationPath, cabfile);
             if (!IsWithinDirectory(destinationPath, sourcePath))
             {
-                _pluginHostInvoker.LogMessage(1, "Install file path '" + sourcePath + "' is outside of '" + destinationPath + "'");
+                _pluginHostInvoker.LogMessage((int)LogSeverity.Error, "Install file path '" + sourcePath + "' is outside of '" + destinationPath + "'");
                 UpdateInstalationFailed(deviceId, l1FruPn, moduleFruPn);
                 DownloadManager.GetInstance().RemoveInstallFiles(destinationPath);
                 return;
@@ -192,23 +192,23 @@ namespace Evritra.AppProvisioningPlugin.CommandHandlers
             {
                 UpdateInstalationFailed(deviceId, l1FruPn, moduleFruPn);
                 DownloadManager.GetInstance().RemoveInstallFiles(destinationPath);
-                _pluginHostInvoker.LogMessage(1,$"{ex?.Message}");
+                _pluginHostInvoker.LogMessage((int)LogSeverity.Error, $"{ex?.Message}");
                 return;
             }
             var installPs1File = Path.Combine(destinationPath, "install.ps1");
             if (!File.Exists(installPs1File))
             {
-                _pluginHostInvoker.LogMessage(4,"error retrieving install file " + installPs1File);
+                _pluginHostInvoker.LogMessage((int)LogSeverity.Debug, "error retrieving install file " + installPs1File);
                 UpdateInstalationFailed(deviceId, l1FruPn, moduleFruPn);
                 return;
             }
 
             var isUserAccessLevel = PluginState.GetInstance().IsEntitleAppUserAccessLevel(l1FruPn, moduleFruPn);
             string user = isUserAccessLevel ? "user" : "system";
-            _pluginHostInvoker.LogMessage(4,"installing software under " + user + " privileges");
+            _pluginHostInvoker.LogMessage((int)LogSeverity.Debug, "installing software under " + user + " privileges");
 
             var cmdLine = Constants.PowerShellScriptCmdLineWithSecurityDisabled + " \"" + installPs1File + "\" -command \"install\"";
-            _pluginHostInvoker.LogMessage(4,"Start installation...");
+            _pluginHostInvoker.LogMessage((int)LogSeverity.Debug, "Start installation...");
             var appProgressInstall = new AppProgress
             {
                 L1FruPn = l1FruPn,
@@ -223,7 +223,7 @@ namespace Evritra.AppProvisioningPlugin.CommandHandlers
             SendInstallProgressCommand(installProgressPayload);
             if (DownloadManager.GetInstance().IsCancelled())
             {
-                _pluginHostInvoker.LogMessage(4,"Installation cancelled, aborting...");
+                _pluginHostInvoker.LogMessage((int)LogSeverity.Debug, "Installation cancelled, aborting...");
                 UpdateInstalationFailed(deviceId, l1FruPn, moduleFruPn);
                 DownloadManager.GetInstance().RemoveInstallFiles(destinationPath);
                 return;
@@ -234,13 +234,13 @@ namespace Evritra.AppProvisioningPlugin.CommandHandlers
                 {
                     StringBuilder output;
                     ProcessImpersonationService.StartProcessAsCurrentUser(null, Constants.PowerShellPath + " " + cmdLine, destinationPath, false, true, out output);
-                    _pluginHostInvoker.LogMessage(4, $"Output:\n{output}");
+                    _pluginHostInvoker.LogMessage((int)LogSeverity.Debug, $"Output:\n{output}");
                 }
                 catch (Exception ex)
                 {
                     UpdateInstalationFailed(deviceId, l1FruPn, moduleFruPn);
                     DownloadManager.GetInstance().RemoveInstallFiles(destinationPath);
-                    _pluginHostInvoker.LogMessage(1,$"{ex?.Message}");
+                    _pluginHostInvoker.LogMessage((int)LogSeverity.Error, $"{ex?.Message}");
                     return;
                 }
             }
@@ -251,12 +251,12 @@ namespace Evritra.AppProvisioningPlugin.CommandHandlers
                     using var installProcess = ProcessFactory.CreatePowershellProcess(Constants.PowerShellPath, cmdLine, destinationPath);
                     installProcess.Start();
                     var stdErrorRead = installProcess.StandardError.ReadToEndAsync();
-                    _pluginHostInvoker.LogMessage(3, installProcess.StandardOutput.ReadToEnd() ?? "");
+                    _pluginHostInvoker.LogMessage((int)LogSeverity.Info, installProcess.StandardOutput.ReadToEnd() ?? "");
                     installProcess.WaitForExit();
                     var stdError = stdErrorRead.Result;
                     if (!string.IsNullOrEmpty(stdError))
                     {
-                        _pluginHostInvoker.LogMessage(1,"Error " + stdError);
+                        _pluginHostInvoker.LogMessage((int)LogSeverity.Error, "Error " + stdError);
                         UpdateInstalationFailed(deviceId, l1FruPn, moduleFruPn);
                         DownloadManager.GetInstance().RemoveInstallFiles(destinationPath);
                         return;
@@ -266,7 +266,7 @@ namespace Evritra.AppProvisioningPlugin.CommandHandlers
                 {
                     UpdateInstalationFailed(deviceId, l1FruPn, moduleFruPn);
                     DownloadManager.GetInstance().RemoveInstallFiles(destinationPath);
-                    _pluginHostInvoker.LogMessage(1,$"{ex?.Message}");
+                    _pluginHostInvoker.LogMessage((int)LogSeverity.Error, $"{ex?.Message}");
                     return;
                 }
             }
@@ -284,7 +284,7 @@ namespace Evritra.AppProvisioningPlugin.CommandHandlers
         [ExcludeFromCodeCoverage]
         private void CheckInstall(string deviceId, InstallEntitledAppsResponseBody installEntitledAppsResponseBody, string l1FruPn, string moduleFruPn, string downloadDirectory)
         {
-            _pluginHostInvoker.LogMessage(4,"Checking installation...");
+            _pluginHostInvoker.LogMessage((int)LogSeverity.Debug, "Checking installation...");
             var checkFile = installEntitledAppsResponseBody.Result.FileList.Where(file => file.Name.ToUpper().Contains(".PS1")).Select(x => x.Name).SingleOrDefault();
             if (string.IsNullOrEmpty(checkFile))
             {
@@ -294,14 +294,14 @@ namespace Evritra.AppProvisioningPlugin.CommandHandlers
             var checkFilePath = Path.Combine(Constants.UdcDownloadDirectory, checkFile);
             if (!IsWithinDirectory(Constants.UdcDownloadDirectory, checkFilePath))
             {
-                _pluginHostInvoker.LogMessage(1, "Install check file path '" + checkFilePath + "' is outside of the download directory");
+                _pluginHostInvoker.LogMessage((int)LogSeverity.Error, "Install check file path '" + checkFilePath + "' is outside of the download directory");
                 UpdateInstalationFailed(deviceId, l1FruPn, moduleFruPn);
                 DownloadManager.GetInstance().RemoveInstallFiles(downloadDirectory);
                 return;
             }
             if (!File.Exists(checkFilePath))
             {
-                _pluginHostInvoker.LogMessage(4,"Error retrieving install check file '" + checkFilePath + "'");
+                _pluginHostInvoker.LogMessage((int)LogSeverity.Debug, "Error retrieving install check file '" + checkFilePath + "'");
                 UpdateInstalationFailed(deviceId, l1FruPn, moduleFruPn);
                 return;
             }
@@ -314,7 +314,7 @@ namespace Evritra.AppProvisioningPlugin.CommandHandlers
                 checkProcess.WaitForExit();
                 if (checkProcess.ExitCode != 0)
                 {
-                    _pluginHostInvoker.LogMessage(4,"Not Installed: " + output);
+                    _pluginHostInvoker.LogMessage((int)LogSeverity.Debug, "Not Installed: " + output);
                     var installProgressPayload = new InstallProgressPayload(InstallStatus.Error, deviceId, l1FruPn, moduleFruPn, "");
                     SendInstallProgressCommand(installProgressPayload);
                     var appProgressFinal = new AppProgress
@@ -328,7 +328,7 @@ namespace Evritra.AppProvisioningPlugin.CommandHandlers
                 }
                 else
                 {
-                    _pluginHostInvoker.LogMessage(4,"Installation successful:" + output);
+                    _pluginHostInvoker.LogMessage((int)LogSeverity.Debug, "Installation successful:" + output);
                     var installProgressPayload = new InstallProgressPayload(InstallStatus.InstallComplete, deviceId, l1FruPn, moduleFruPn, "");
                     SendInstallProgressCommand(installProgressPayload);
                     var appProgressFinal = new AppProgress
@@ -344,7 +344,7 @@ namespace Evritra.AppProvisioningPlugin.CommandHandlers
             }
             catch (Exception e)
             {
-                _pluginHostInvoker.LogMessage(1,"CheckInstall failed! Exception: " + e.Message + ".");
+                _pluginHostInvoker.LogMessage((int)LogSeverity.Error, "CheckInstall failed! Exception: " + e.Message + ".");
                 UpdateInstalationFailed(deviceId, l1FruPn, moduleFruPn);
             }
             DownloadManager.GetInstance().RemoveInstallFiles(downloadDirectory);
@@ -379,9 +379,9 @@ namespace Evritra.AppProvisioningPlugin.CommandHandlers
         [ExcludeFromCodeCoverage]
         private void ExtractCabfile(string destinationPath, string sourcePath)
         {
-            _pluginHostInvoker.LogMessage(4, $"Extracting files from '{sourcePath}'...");
+            _pluginHostInvoker.LogMessage((int)LogSeverity.Debug, $"Extracting files from '{sourcePath}'...");
             new CabExtractor(sourcePath, destinationPath).ExtractCabFile();
-            _pluginHostInvoker.LogMessage(4, "Files sucessfully extracted.");
+            _pluginHostInvoker.LogMessage((int)LogSeverity.Debug, "Files sucessfully extracted.");
         }
 
         private static bool IsWithinDirectory(string baseDirectory, string path)

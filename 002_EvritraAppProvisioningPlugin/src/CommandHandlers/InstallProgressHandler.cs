@@ -13,7 +13,7 @@ namespace Evritra.AppProvisioningPlugin.CommandHandlers
 
         public override string HandleCommand(string data)
         {
-            _pluginHostInvoker.LogMessage(4,"Executing command: InstallProgress ...");
+            _pluginHostInvoker.LogMessage((int)LogSeverity.Debug, "Executing command: InstallProgress ...");
             var payload = new InstallProgressPayload(data);
             return ExecuteCommand(payload);
         }

@@ -12,14 +12,14 @@ namespace Evritra.AppProvisioningPlugin.CommandHandlers
 
         public override string HandleCommand(string data)
         {
-            _pluginHostInvoker.LogMessage(4,"Executing command: Is-Entitled ...");
+            _pluginHostInvoker.LogMessage((int)LogSeverity.Debug, "Executing command: Is-Entitled ...");
             var payload = new IsEntitledPayload(data, PluginState.GetInstance().UdcVersion);
             var inputValidator = new IsEntitledParametersValidator();
             var validationResult = inputValidator.Validate(payload.Parameters);
             if (!validationResult.IsValid)
             {
                 var errorJson = JsonConvert.SerializeObject(validationResult.Errors);
-                _pluginHostInvoker.LogMessage(4,errorJson ?? "");
+                _pluginHostInvoker.LogMessage((int)LogSeverity.Debug, errorJson ?? "");
                 return errorJson;
             }
 
