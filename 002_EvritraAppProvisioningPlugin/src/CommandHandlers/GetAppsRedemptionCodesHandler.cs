@@ -39,10 +39,10 @@ namespace Evritra.AppProvisioningPlugin.CommandHandlers
 
             // The same instance's private key is used, to match the public key placed in the
             // payload.
-            return DecriptLicenseKeyAndReplaceResult(eccKeys.PrivateKey, commandResult);
+            return DecryptLicenseKeyAndReplaceResult(eccKeys.PrivateKey, commandResult);
         }
 
-        public string DecriptLicenseKeyAndReplaceResult(string privateKey, string commandResult)
+        public string DecryptLicenseKeyAndReplaceResult(string privateKey, string commandResult)
         {
             // Empty results, including those from a swallowed send failure, pass through
             // unchanged.

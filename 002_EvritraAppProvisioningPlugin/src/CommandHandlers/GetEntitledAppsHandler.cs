@@ -37,8 +37,8 @@ namespace Evritra.AppProvisioningPlugin.CommandHandlers
 
             var endpoint = $"/mp/udc/v2/entitlement?deviceId={payload.Parameters.DeviceId}";
             var result = SendInvokeCommand(endpoint, payload.ToString(), false);
-            var decriptedResult = DecriptLicenseKeyAndReplaceResult(eccKeys.PrivateKey, result);
-            var preparedResult = CheckSoftwareInstallAndAppendResult(decriptedResult, payload.Parameters.DeviceId);
+            var decryptedResult = DecryptLicenseKeyAndReplaceResult(eccKeys.PrivateKey, result);
+            var preparedResult = CheckSoftwareInstallAndAppendResult(decryptedResult, payload.Parameters.DeviceId);
 
             SaveUserAccessLevelApps(preparedResult);
 
@@ -77,7 +77,7 @@ namespace Evritra.AppProvisioningPlugin.CommandHandlers
             PluginState.GetInstance().LoadUserAccessLevelApps(userAccessLevelApps);
         }
 
-        public string DecriptLicenseKeyAndReplaceResult(string privateKey, string commandResult)
+        public string DecryptLicenseKeyAndReplaceResult(string privateKey, string commandResult)
         {
             if (string.IsNullOrEmpty(commandResult))
             {
@@ -102,10 +102,10 @@ namespace Evritra.AppProvisioningPlugin.CommandHandlers
             var apps = jsonObject.SelectToken("cppCliMessage.response.data.responseBody.result.swList");
             foreach (var app in apps == null ? new JToken[0] : apps.ToArray())
             {
-                var encriptedKey = app.SelectToken("moduleList[0].licenseKey");
-                var licenseKey = AppProvisioningAgent.GetPlainTextLicense(encriptedKey == null
+                var encryptedKey = app.SelectToken("moduleList[0].licenseKey");
+                var licenseKey = AppProvisioningAgent.GetPlainTextLicense(encryptedKey == null
                     ? string.Empty
-                    : encriptedKey.ToString(), privateKey);
+                    : encryptedKey.ToString(), privateKey);
                 var licenseKeyToken = JToken.FromObject(licenseKey);
 
                 if (app.SelectToken("moduleList[0].licenseKey") != null)
