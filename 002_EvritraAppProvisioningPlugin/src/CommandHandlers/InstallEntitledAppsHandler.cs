@@ -103,7 +103,7 @@ namespace Evritra.AppProvisioningPlugin.CommandHandlers
                         catch (Exception e)
                         {
                             _pluginHostInvoker.LogMessage((int)LogSeverity.Error, $"\n\n{e.Message}");
-                            UpdateInstalationFailed(deviceId, installEntitledAppsResponseBody.Result.L1FruPn, installEntitledAppsResponseBody.Result.ModuleFruPn);
+                            UpdateInstallationFailed(deviceId, installEntitledAppsResponseBody.Result.L1FruPn, installEntitledAppsResponseBody.Result.ModuleFruPn);
                         }
                     })
                     { IsBackground = true };
@@ -180,7 +180,7 @@ namespace Evritra.AppProvisioningPlugin.CommandHandlers
             if (!IsWithinDirectory(destinationPath, sourcePath))
             {
                 _pluginHostInvoker.LogMessage((int)LogSeverity.Error, "Install file path '" + sourcePath + "' is outside of '" + destinationPath + "'");
-                UpdateInstalationFailed(deviceId, l1FruPn, moduleFruPn);
+                UpdateInstallationFailed(deviceId, l1FruPn, moduleFruPn);
                 DownloadManager.GetInstance().RemoveInstallFiles(destinationPath);
                 return;
             }
@@ -190,7 +190,7 @@ namespace Evritra.AppProvisioningPlugin.CommandHandlers
             }
             catch (Exception ex)
             {
-                UpdateInstalationFailed(deviceId, l1FruPn, moduleFruPn);
+                UpdateInstallationFailed(deviceId, l1FruPn, moduleFruPn);
                 DownloadManager.GetInstance().RemoveInstallFiles(destinationPath);
                 _pluginHostInvoker.LogMessage((int)LogSeverity.Error, $"{ex?.Message}");
                 return;
@@ -199,7 +199,7 @@ namespace Evritra.AppProvisioningPlugin.CommandHandlers
             if (!File.Exists(installPs1File))
             {
                 _pluginHostInvoker.LogMessage((int)LogSeverity.Debug, "error retrieving install file " + installPs1File);
-                UpdateInstalationFailed(deviceId, l1FruPn, moduleFruPn);
+                UpdateInstallationFailed(deviceId, l1FruPn, moduleFruPn);
                 return;
             }
 
@@ -224,7 +224,7 @@ namespace Evritra.AppProvisioningPlugin.CommandHandlers
             if (DownloadManager.GetInstance().IsCancelled())
             {
                 _pluginHostInvoker.LogMessage((int)LogSeverity.Debug, "Installation cancelled, aborting...");
-                UpdateInstalationFailed(deviceId, l1FruPn, moduleFruPn);
+                UpdateInstallationFailed(deviceId, l1FruPn, moduleFruPn);
                 DownloadManager.GetInstance().RemoveInstallFiles(destinationPath);
                 return;
             }
@@ -238,7 +238,7 @@ namespace Evritra.AppProvisioningPlugin.CommandHandlers
                 }
                 catch (Exception ex)
                 {
-                    UpdateInstalationFailed(deviceId, l1FruPn, moduleFruPn);
+                    UpdateInstallationFailed(deviceId, l1FruPn, moduleFruPn);
                     DownloadManager.GetInstance().RemoveInstallFiles(destinationPath);
                     _pluginHostInvoker.LogMessage((int)LogSeverity.Error, $"{ex?.Message}");
                     return;
@@ -257,14 +257,14 @@ namespace Evritra.AppProvisioningPlugin.CommandHandlers
                     if (!string.IsNullOrEmpty(stdError))
                     {
                         _pluginHostInvoker.LogMessage((int)LogSeverity.Error, "Error " + stdError);
-                        UpdateInstalationFailed(deviceId, l1FruPn, moduleFruPn);
+                        UpdateInstallationFailed(deviceId, l1FruPn, moduleFruPn);
                         DownloadManager.GetInstance().RemoveInstallFiles(destinationPath);
                         return;
                     }
                 }
                 catch (Exception ex)
                 {
-                    UpdateInstalationFailed(deviceId, l1FruPn, moduleFruPn);
+                    UpdateInstallationFailed(deviceId, l1FruPn, moduleFruPn);
                     DownloadManager.GetInstance().RemoveInstallFiles(destinationPath);
                     _pluginHostInvoker.LogMessage((int)LogSeverity.Error, $"{ex?.Message}");
                     return;
@@ -288,21 +288,21 @@ namespace Evritra.AppProvisioningPlugin.CommandHandlers
             var checkFile = installEntitledAppsResponseBody.Result.FileList.Where(file => file.Name.ToUpper().Contains(".PS1")).Select(x => x.Name).SingleOrDefault();
             if (string.IsNullOrEmpty(checkFile))
             {
-                UpdateInstalationFailed(deviceId, l1FruPn, moduleFruPn);
+                UpdateInstallationFailed(deviceId, l1FruPn, moduleFruPn);
                 return;
             }
             var checkFilePath = Path.Combine(Constants.UdcDownloadDirectory, checkFile);
             if (!IsWithinDirectory(Constants.UdcDownloadDirectory, checkFilePath))
             {
                 _pluginHostInvoker.LogMessage((int)LogSeverity.Error, "Install check file path '" + checkFilePath + "' is outside of the download directory");
-                UpdateInstalationFailed(deviceId, l1FruPn, moduleFruPn);
+                UpdateInstallationFailed(deviceId, l1FruPn, moduleFruPn);
                 DownloadManager.GetInstance().RemoveInstallFiles(downloadDirectory);
                 return;
             }
             if (!File.Exists(checkFilePath))
             {
                 _pluginHostInvoker.LogMessage((int)LogSeverity.Debug, "Error retrieving install check file '" + checkFilePath + "'");
-                UpdateInstalationFailed(deviceId, l1FruPn, moduleFruPn);
+                UpdateInstallationFailed(deviceId, l1FruPn, moduleFruPn);
                 return;
             }
             var cmdLine = Constants.PowerShellScriptCmdLineWithSecurityDisabled + " \"" + checkFilePath + "\"";
@@ -345,12 +345,12 @@ namespace Evritra.AppProvisioningPlugin.CommandHandlers
             catch (Exception e)
             {
                 _pluginHostInvoker.LogMessage((int)LogSeverity.Error, "CheckInstall failed! Exception: " + e.Message + ".");
-                UpdateInstalationFailed(deviceId, l1FruPn, moduleFruPn);
+                UpdateInstallationFailed(deviceId, l1FruPn, moduleFruPn);
             }
             DownloadManager.GetInstance().RemoveInstallFiles(downloadDirectory);
         }
 
-        public void UpdateInstalationFailed(string deviceId, string l1FruPn, string moduleFruPn)
+        public void UpdateInstallationFailed(string deviceId, string l1FruPn, string moduleFruPn)
         {
             var appProgress = new AppProgress
             {
