@@ -118,10 +118,10 @@ namespace Evritra.AppProvisioningPlugin.CommandHandlers
                     ((redemptionUrl == null ? string.Empty : redemptionUrl.ToString(Newtonsoft.Json.Formatting.None))
                         .Replace("\"", "")).Replace("MyPlaceHolder4ActivationKey", licenseKey);
 
-                var jObject = JToken.FromObject(newRedemptionUrl);
+                var newRedemptionUrlToken = JToken.FromObject(newRedemptionUrl);
                 if (app.SelectToken("moduleList[0].redemptionUrl") != null)
                 {
-                    app.SelectToken("moduleList[0].redemptionUrl").Replace(jObject);
+                    app.SelectToken("moduleList[0].redemptionUrl").Replace(newRedemptionUrlToken);
                 }
             }
             return jsonObject.ToString(Newtonsoft.Json.Formatting.None);
@@ -223,8 +223,8 @@ namespace Evritra.AppProvisioningPlugin.CommandHandlers
             result = result == null ? string.Empty : result;
             var sanitized = result.GetSanitizedUdcResponse();
             var body = sanitized == null ? new JObject() : (JObject)Newtonsoft.Json.JsonConvert.DeserializeObject(sanitized);
-            var installEntitledAppsResponseBodyTemp = body.SelectToken("cppCliMessage.response.data.responseBody");
-            var installEntitledAppsResponseBody = Newtonsoft.Json.JsonConvert.DeserializeObject<InstallEntitledAppsResponseBody>(installEntitledAppsResponseBodyTemp == null ? string.Empty : installEntitledAppsResponseBodyTemp.ToString(Newtonsoft.Json.Formatting.None));
+            var responseBodyToken = body.SelectToken("cppCliMessage.response.data.responseBody");
+            var installEntitledAppsResponseBody = Newtonsoft.Json.JsonConvert.DeserializeObject<InstallEntitledAppsResponseBody>(responseBodyToken == null ? string.Empty : responseBodyToken.ToString(Newtonsoft.Json.Formatting.None));
             var downloadRequest =
                 new DownloadRequest(deviceId, l1FruPn, moduleFruPn,
                     installEntitledAppsResponseBody.Result.FileList.ToList());
