@@ -44,8 +44,7 @@ namespace Evritra.AppProvisioningPlugin.CommandHandlers
                 // valid JSON.
                 var invokeData = "{\"relativeUrl\": \"" + relativeUrl + "\", \"httpMethod\": \"post\", \"responseType\":\"text\", \"payload\":" + payload + ", \"headers\":" + headers + "}";
 
-                var result = SendRequestAndPrintResult(command, invokeData, silent);
-                return result;
+                return SendRequestAndPrintResult(command, invokeData, silent);
             }
             catch (Exception e)
             {
