@@ -218,8 +218,8 @@ namespace Evritra.AppProvisioningPlugin.CommandHandlers
         private void DownloadCheckInstallFileForSoftware(string deviceId, string l1FruPn, string moduleFruPn)
         {
             var payload = new InstallEntitledAppsPayload(deviceId, l1FruPn, moduleFruPn);
-            var command = $"/mp/udc/v2/downloadRequest?deviceId={deviceId}";
-            var result = SendInvokeCommand(command, payload.ToString(), false);
+            var relativeUrl = $"/mp/udc/v2/downloadRequest?deviceId={deviceId}";
+            var result = SendInvokeCommand(relativeUrl, payload.ToString(), false);
             result = result == null ? string.Empty : result;
             var sanitized = result.GetSanitizedUdcResponse();
             var body = sanitized == null ? new JObject() : (JObject)Newtonsoft.Json.JsonConvert.DeserializeObject(sanitized);
