@@ -33,7 +33,7 @@ namespace Evritra.Udc.TelemetrySdk
         private static LogSeverity _minimumThreshold = LogSeverity.Error;
         private static int _rolloverKb;
         private static readonly string _baseFileName = "telemetrysdk.log";
-        private static System.IO.DirectoryInfo _logDirectory;
+        private static DirectoryInfo _logDirectory;
         /// <summary>
         /// This path is relative, so it resolves against the process working directory at first
         /// use.
@@ -57,13 +57,13 @@ namespace Evritra.Udc.TelemetrySdk
         /// Cached on first read. A later Setup with a new LogPath does not change it unless this
         /// setter is used.
         /// </summary>
-        public static System.IO.DirectoryInfo LogDirectory
+        public static DirectoryInfo LogDirectory
         {
             get
             {
                 if (_logDirectory == null)
                 {
-                    _logDirectory = new System.IO.DirectoryInfo(_logPath);
+                    _logDirectory = new DirectoryInfo(_logPath);
                 }
                 return _logDirectory;
             }
