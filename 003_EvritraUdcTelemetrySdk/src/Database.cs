@@ -138,8 +138,7 @@ namespace Evritra.Udc.TelemetrySdk
                     }
                     catch (Exception ex)
                     {
-                        var message = ex.Message;
-                        Logger.Log(Logger.LogSeverity.Error, $"integrity check: sqlite databse {DbPath} throw exception: {message}");
+                        Logger.Log(Logger.LogSeverity.Error, $"integrity check: sqlite databse {DbPath} throw exception: {ex.Message}");
                     }
                 }
             }
