@@ -149,13 +149,12 @@ namespace Evritra.VantageService.UtilitiesExtensions.EventHub
             });
         }
         /// <summary>
-        /// The parameter is a single ProcessMonitorSubscription despite its name; it becomes the
-        /// only entry in Apps.
+        /// A single process subscription becomes the only entry in Apps.
         /// </summary>
-        public static int RegisterEvent(ProcessMonitorSubscription eventSubArgs, AgentNotifyPolicy notifyPolicy, bool noDelay = false)
+        public static int RegisterEvent(ProcessMonitorSubscription processMonitorSubscription, AgentNotifyPolicy notifyPolicy, bool noDelay = false)
         {
             var appSubs = new ProcessMonitorSubArgs();
-            appSubs.Apps = new ProcessMonitorSubscription[] { eventSubArgs };
+            appSubs.Apps = new ProcessMonitorSubscription[] { processMonitorSubscription };
 
             return RegisterEvent(appSubs, notifyPolicy, noDelay);
         }
