@@ -99,8 +99,8 @@ namespace CalnoNia.Metrics.Services.SystemInfo
             try
             {
                 // For IdeaPad/edge series we identify the category by the brandType.
-                enclosureType = (byte)((byte)(raw[curLen + 16] & 0x07));
-                brandType = (byte)(((byte)(raw[curLen + 16] & 0xF8)) >> 3);
+                enclosureType = (byte)(raw[curLen + 16] & 0x07);
+                brandType = (byte)((raw[curLen + 16] & 0xF8) >> 3);
             }
             catch
             { }
@@ -204,7 +204,7 @@ namespace CalnoNia.Metrics.Services.SystemInfo
         {
             // Starts at the end of the formatted area and scans for two consecutive null bytes
             // ending the string set; the returned length includes those two bytes.
-            int len = (int)raw[p + 1];
+            int len = raw[p + 1];
 
             while ((NULL != raw[p + len]) || (NULL != raw[p + len + 1]))
             {
@@ -220,7 +220,7 @@ namespace CalnoNia.Metrics.Services.SystemInfo
         private string GetString(int strNum, int p)
         {
             int iCnt = 1;
-            p += (int)raw[p + 1];
+            p += raw[p + 1];
 
             // A null first byte after the formatted area means the structure has no strings.
             if (0 < strNum && NULL != raw[p])
