@@ -135,7 +135,7 @@ namespace CalnoNia.Metrics.Services.SystemInfo
 
             if (null != raw && 0 != raw.Length)
             {
-                int GetVariableCnt = 0;
+                int handledStructures = 0;
 
                 // Each step adds the formatted length plus the string area and its double-null
                 // terminator, so i always lands on the next structure's type byte.
@@ -159,7 +159,7 @@ namespace CalnoNia.Metrics.Services.SystemInfo
                             continue;
                     }
 
-                    if (3 == ++GetVariableCnt)
+                    if (3 == ++handledStructures)
                     {
                         break;
                     }
