@@ -59,39 +59,39 @@ namespace CalnoNia.EvritraOOBE
                 if (!ReadInfoFromRegistry())
                 {
                     string mtm = null;
-                    string ser = null;
-                    string fam = null;
-                    string sysid = null;
+                    string brand = null;
+                    string family = null;
+                    string serial = null;
                     mtm = RegistryAccessEx.ReadRegistryFromMachineInfo("MTM");
-                    sysid = RegistryAccessEx.ReadRegistryFromMachineInfo("SerialNumber");
+                    serial = RegistryAccessEx.ReadRegistryFromMachineInfo("SerialNumber");
                     // "Version" feeds Family, and "BrandName" feeds Brand.
-                    fam = RegistryAccessEx.ReadRegistryFromMachineInfo("Version");
-                    ser = RegistryAccessEx.ReadRegistryFromMachineInfo("BrandName");
-                    string family = string.Empty;
-                    if (fam != null)
+                    family = RegistryAccessEx.ReadRegistryFromMachineInfo("Version");
+                    brand = RegistryAccessEx.ReadRegistryFromMachineInfo("BrandName");
+                    string subbrand = string.Empty;
+                    if (family != null)
                     {
                         // Only care about the first version item
-                        family = fam.Split(' ')[0];
+                        subbrand = family.Split(' ')[0];
                     }
 
                     // If any machine-info value is missing, model, serial and family are all read
                     // again from SMBIOS as a set; Subbrand then comes from SMBIOS SubBrand rather
                     // than the first word of Version. Brand always keeps the machine-info value.
-                    if (string.IsNullOrEmpty(mtm) || string.IsNullOrEmpty(sysid) || string.IsNullOrEmpty(fam) || string.IsNullOrEmpty(family))
+                    if (string.IsNullOrEmpty(mtm) || string.IsNullOrEmpty(serial) || string.IsNullOrEmpty(family) || string.IsNullOrEmpty(subbrand))
                     {
                         mtm = Device.Smbios.Mtm;
-                        sysid = Device.Smbios.EvritraSerialNumber;
-                        fam = Device.Smbios.Family;
+                        serial = Device.Smbios.EvritraSerialNumber;
+                        family = Device.Smbios.Family;
 
-                        family = Device.Smbios.SubBrand;
+                        subbrand = Device.Smbios.SubBrand;
                     }
 
                     // Empty results do not overwrite a property, so it stays null.
                     if (!string.IsNullOrEmpty(mtm)) ModelNumber = mtm;
-                    if (!string.IsNullOrEmpty(sysid)) SerialNumber = sysid;
-                    if (!string.IsNullOrEmpty(ser)) Brand = ser;
-                    if (!string.IsNullOrEmpty(family)) Subbrand = family;
-                    if (!string.IsNullOrEmpty(fam)) Family = fam;
+                    if (!string.IsNullOrEmpty(serial)) SerialNumber = serial;
+                    if (!string.IsNullOrEmpty(brand)) Brand = brand;
+                    if (!string.IsNullOrEmpty(subbrand)) Subbrand = subbrand;
+                    if (!string.IsNullOrEmpty(family)) Family = family;
 
                     // DeviceId always comes from SMBIOS, even when the machine-info path
                     // succeeded.
