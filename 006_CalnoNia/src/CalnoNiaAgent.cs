@@ -95,7 +95,7 @@ namespace CalnoNia
 
             uapOOBEDataResponse.List[0].Settings[10] = new Setting();
             uapOOBEDataResponse.List[0].Settings[10].Key = "location";
-            uapOOBEDataResponse.List[0].Settings[10].Value = _oobePlug.GetLoction();
+            uapOOBEDataResponse.List[0].Settings[10].Value = _oobePlug.GetLocation();
 
             uapOOBEDataResponse.List[0].Settings[11] = new Setting();
             uapOOBEDataResponse.List[0].Settings[11].Key = "locationGeoId";
@@ -108,7 +108,7 @@ namespace CalnoNia
             return uapOOBEDataResponse;
         }
 
-        public UAPOOBEDataResponse GetOOBEDataRegistationStatus()
+        public UAPOOBEDataResponse GetOOBEDataRegistrationStatus()
         {
             UAPOOBEDataResponse uapOOBEDataResponse = new UAPOOBEDataResponse();
             uapOOBEDataResponse.List = new SettingList[1];
@@ -119,7 +119,7 @@ namespace CalnoNia
 
             uapOOBEDataResponse.List[0].Settings[0] = new Setting();
             uapOOBEDataResponse.List[0].Settings[0].Key = "SucceedCreateLID";
-            uapOOBEDataResponse.List[0].Settings[0].Value = _oobePlug.SucceedLIDAlreadRegister() ? "true" : "false";
+            uapOOBEDataResponse.List[0].Settings[0].Value = _oobePlug.SucceedLIDAlreadyRegistered() ? "true" : "false";
 
             uapOOBEDataResponse.List[0].Settings[1] = new Setting();
             uapOOBEDataResponse.List[0].Settings[1].Key = "IsSuccessRegsterDevice";
@@ -135,7 +135,7 @@ namespace CalnoNia
 
             uapOOBEDataResponse.List[0].Settings[4] = new Setting();
             uapOOBEDataResponse.List[0].Settings[4].Key = "location";
-            uapOOBEDataResponse.List[0].Settings[4].Value = _oobePlug.GetLoction();
+            uapOOBEDataResponse.List[0].Settings[4].Value = _oobePlug.GetLocation();
 
             uapOOBEDataResponse.List[0].Settings[5] = new Setting();
             uapOOBEDataResponse.List[0].Settings[5].Key = "locationGeoId";
@@ -285,13 +285,13 @@ namespace CalnoNia
             }
         }
 
-        public void CheckRegistationStatusXML()
+        public void CheckRegistrationStatusXML()
         {
             try
             {
                 Logger.Info("To process OOBE Data Registation Status.");
 
-                UAPOOBEDataResponse oobeDataRegisterStatus = GetOOBEDataRegistationStatus();
+                UAPOOBEDataResponse oobeDataRegisterStatus = GetOOBEDataRegistrationStatus();
                 string xml = Serializer.Serialize(oobeDataRegisterStatus);
                 if (string.IsNullOrEmpty(xml))
                 {
@@ -345,7 +345,7 @@ namespace CalnoNia
 
                     SendMetricsData();
 
-                    CheckRegistationStatusXML();
+                    CheckRegistrationStatusXML();
 
                     DoUapRegistration(Path.Combine(CurrentUserDirectory.Instance.GetLIDUapLocalStateDir(), "uap.xml"), _oobePlug);
 
@@ -477,7 +477,7 @@ namespace CalnoNia
             {
                 if (oobeImpl != null)
                 {
-                    oobeImpl.PocessMarketingOpt(marketingName, marketingStatus, userConsentForLid);
+                    oobeImpl.ProcessMarketingOpt(marketingName, marketingStatus, userConsentForLid);
                 }
                 else
                 {

@@ -122,7 +122,7 @@ namespace CalnoNia.Tests
             Machine.Backend.Data["oobe"]["unavailable"] = 2;
             int requests = Received("optins").Length;
 
-            new EvritraOobeImpl().PocessMarketingOpt(Email, Email, "Ann Lee");
+            new EvritraOobeImpl().ProcessMarketingOpt(Email, Email, "Ann Lee");
 
             Assert.Equal(requests + 3, Received("optins").Length);
             Assert.Equal("true", Machine.Get("MarketOptProcessResult"));

@@ -535,7 +535,7 @@ namespace CalnoNia.EvritraOOBE
             return ResponseResultCreatelidaccountResult.Contains("USS-0104");
         }
 
-        public bool IsResponseResultEvritraIDInvaild()
+        public bool IsResponseResultEvritraIDInvalid()
         {
             if (IsResponseResultEmptyEvritraID())
                 return false;
@@ -726,7 +726,7 @@ namespace CalnoNia.EvritraOOBE
                     {
                         result = "already exists";
                     }
-                    else if (IsResponseResultEvritraIDInvaild())
+                    else if (IsResponseResultEvritraIDInvalid())
                     {
                         result = "invalidemail";
                     }
@@ -753,7 +753,7 @@ namespace CalnoNia.EvritraOOBE
                         {
                             result = "success";
                         }
-                        else if (IsResponseResultEvritraIDInvaild())
+                        else if (IsResponseResultEvritraIDInvalid())
                         {
                             result = "invalidemail";
                         }
@@ -768,7 +768,7 @@ namespace CalnoNia.EvritraOOBE
                     }
                     else if (ResponseResultEmailstatus == "invalid")
                     {
-                        if (IsResponseResultEvritraIDInvaild())
+                        if (IsResponseResultEvritraIDInvalid())
                         {
                             result = "invalidemail";
                         }

@@ -28,14 +28,14 @@ namespace CalnoNia.EvritraOOBE
         private readonly string _win10OOBEUrl;
 
         // Evritra OOBE object to handle all Evritra OOBE actions of Plug-ins
-        public EvritraOobeImpl(bool bDebugOOOBEFile = false)
+        public EvritraOobeImpl(bool bDebugOOBEFile = false)
         {
             Logger.Info("Plugin.EvritraAuthenticationPlugin PluginEntry...");
             string oobeVersion = SystemInfo.GetInstance().OobeVersion;
             Logger.Info("EvritraOOBEImpl version=" + oobeVersion);
             _accountId = string.Empty;
             _mDate = new DateCheck();
-            _oobeInfo = new OobeInfo(true, bDebugOOOBEFile);
+            _oobeInfo = new OobeInfo(true, bDebugOOBEFile);
             _evritraIdData = new EvritraIdData();
             _sysInfo = SystemInfo.GetInstance();
             _win10OOBEUrl = PluginConfig.Instance.OobeUrl;
@@ -93,7 +93,7 @@ namespace CalnoNia.EvritraOOBE
 
         /// <summary>
         /// True only for an exact "success" result, compared case-insensitively; "already exists"
-        /// counts as failure here, unlike in SucceedLIDAlreadRegister.
+        /// counts as failure here, unlike in SucceedLIDAlreadyRegistered.
         /// </summary>
         public bool SuccessRegister()
         {
@@ -119,7 +119,7 @@ namespace CalnoNia.EvritraOOBE
         /// <summary>
         /// Unlike SuccessRegister, an existing account also counts as success here.
         /// </summary>
-        public bool SucceedLIDAlreadRegister()
+        public bool SucceedLIDAlreadyRegistered()
         {
             string value = RegistryAccessEx.ReadRegistryValueFromOOBE("EvritraIDResult");
             if (!string.IsNullOrEmpty(value))
@@ -298,12 +298,12 @@ namespace CalnoNia.EvritraOOBE
                         }
                         // This runs whether or not the post succeeded; the once-only flags keep
                         // each metric from being sent twice.
-                        ReporetRegistrationAndComplete();
+                        ReportRegistrationAndComplete();
                     }
                 }
                 else
                 {
-                    ReporetRegistrationAndComplete();
+                    ReportRegistrationAndComplete();
                 }
             }
             catch
@@ -341,10 +341,10 @@ namespace CalnoNia.EvritraOOBE
             }
 
             // do day1 when the user complete oobe process
-            string databeDay1ActivedValue = RegistryAccessEx.ReadRegistryValueFromOOBE("UpdateDay1DeviceActived");
+            string day1ActivatedValue = RegistryAccessEx.ReadRegistryValueFromOOBE("UpdateDay1DeviceActived");
             // A non-empty UpdateDay1DeviceActived value means the day-1 event was already sent;
             // PostDeviceActivated sets it after posting.
-            if (string.IsNullOrEmpty(databeDay1ActivedValue))
+            if (string.IsNullOrEmpty(day1ActivatedValue))
             {
                 if (AllowRegisterLID())
                 {
@@ -605,14 +605,14 @@ namespace CalnoNia.EvritraOOBE
         /// <summary>
         /// Unlike the other getters, this and GetLocationGeoId do not check _sysInfo for null.
         /// </summary>
-        public string GetLoction()
+        public string GetLocation()
         {
             return _sysInfo.Location;
         }
 
         public string GetLocationGeoId()
         {
-            return _sysInfo.LoationGeoId;
+            return _sysInfo.LocationGeoId;
         }
 
         /// <summary>
@@ -640,7 +640,7 @@ namespace CalnoNia.EvritraOOBE
         }
 
         //Pocess marketing optIn to auto-pilot portal.
-        public void PocessMarketingOpt(string email, string userid, string fullName)
+        public void ProcessMarketingOpt(string email, string userid, string fullName)
         {
             Logger.Info("Pocess Marketing Opt...");
 
@@ -651,7 +651,7 @@ namespace CalnoNia.EvritraOOBE
             {
                 if (!RegistryAccessEx.GetMarketingOptProcessAllowResend() || RegistryAccessEx.GetMarketingOptProcessResult())
                 {
-                    Logger.Info("PocessMarketingOpt(), already process the marketing opt.");
+                    Logger.Info("ProcessMarketingOpt(), already process the marketing opt.");
                     return;
                 }
             }
@@ -1030,11 +1030,11 @@ namespace CalnoNia.EvritraOOBE
             }
         }
 
-        private void ReporetRegistrationAndComplete()
+        private void ReportRegistrationAndComplete()
         {
             // this metric only report at a time
             if (string.IsNullOrEmpty(RegistryAccessEx.ReadRegistryValueFromOOBE("DoneEvritraIDComplete")))
-                PostEvritraIDCompeteMetric();
+                PostEvritraIDCompleteMetric();
 
             // this metric only report at a time
             if (string.IsNullOrEmpty(RegistryAccessEx.ReadRegistryValueFromOOBE("DoneRegistrationComplete")))
@@ -1183,9 +1183,9 @@ namespace CalnoNia.EvritraOOBE
             return result;
         }
 
-        private void PostEvritraIDCompeteMetric()
+        private void PostEvritraIDCompleteMetric()
         {
-            Logger.Info("PostEvritraIDCompeteMetric()...");
+            Logger.Info("PostEvritraIDCompleteMetric()...");
             try
             {
                 string registrationId = RegistryAccessEx.ReadRegistryValueFromOOBE("EvritraIDResult");
@@ -1201,7 +1201,7 @@ namespace CalnoNia.EvritraOOBE
             }
             catch (Exception ex)
             {
-                Logger.Info("PostEvritraIDCompeteMetric, exception:" + ex.Message.ToString());
+                Logger.Info("PostEvritraIDCompleteMetric, exception:" + ex.Message.ToString());
             }
         }
 
@@ -1260,7 +1260,7 @@ namespace CalnoNia.EvritraOOBE
                         mtmNumber = "empty";
                     }
 
-                    OobeMetricsEx.GetInstance().PostDeviceActivedQl(diff, mfgDate, mfgLocation, completeFlag, pfsNumber, mtmNumber, audit, evritraOOBEDate);
+                    OobeMetricsEx.GetInstance().PostDeviceActivatedQl(diff, mfgDate, mfgLocation, completeFlag, pfsNumber, mtmNumber, audit, evritraOOBEDate);
                 }
                 else
                 {
@@ -1279,7 +1279,7 @@ namespace CalnoNia.EvritraOOBE
                     }
 
                     string status = OobeInfo.GetMetrics_Checkbox_Result(_oobeInfo.UserChoice_Checkbox_LID);
-                    OobeMetricsEx.GetInstance().PostDeviceActivedQl(mfgDate, status, evritraOOBEDate);
+                    OobeMetricsEx.GetInstance().PostDeviceActivatedQl(mfgDate, status, evritraOOBEDate);
                 }
 
                 RegistryAccessEx.DoneSendOOBEMetrics("UpdateDay1DeviceActived");

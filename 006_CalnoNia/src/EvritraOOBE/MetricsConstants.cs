@@ -147,16 +147,16 @@ namespace CalnoNia.EvritraOOBE
 
 
         //OOBEVersionType
-        public const string OOBEVERSIONDOWNLOADLEVEL = "downlevel";
+        public const string OOBEVERSIONDOWNLEVEL = "downlevel";
 
         //OOBEVersionType
-        public const string OOBEVERSIONNEVERSIONINSTALLED = "neverinstalled";
+        public const string OOBEVERSIONNEVERINSTALLED = "neverinstalled";
 
         //OOBEIsFirstInstall
         public const string OOBEISFIRSTINSTALL = "firstinstall";
 
         //OOBEIsFirstInstall
-        public const string OOBEISUPDRAGE = "upgrade";
+        public const string OOBEISUPGRADE = "upgrade";
 
         //IsPreload
         public const string OOBEPRELOADTYPESHRINKWRAP = "shrinkwrap";

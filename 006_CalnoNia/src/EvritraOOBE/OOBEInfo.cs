@@ -143,7 +143,7 @@ namespace CalnoNia.EvritraOOBE
 		{
 			DateCheck dateCheck = new DateCheck();
 			OOBEDate = dateCheck.GetOOBEDate();
-			InitDevicesMerics();
+			InitDevicesMetrics();
 			MfgLocation = RegistryAccessEx.ReadRegistryFromMachineInfo("MFGLOC");
 		}
 
@@ -153,7 +153,7 @@ namespace CalnoNia.EvritraOOBE
 		/// days apart give "5" in either order. If either value is missing, all three fields stay
 		/// null.
 		/// </summary>
-		private void InitDevicesMerics()
+		private void InitDevicesMetrics()
 		{
 			string mfgDate = RegistryAccessEx.ReadRegistryFromMachineInfo("MFGDATE");
 			string CSUP = RegistryAccessEx.ReadRegistryFromMachineInfo("CSUP");
@@ -216,9 +216,9 @@ namespace CalnoNia.EvritraOOBE
 		/// that needs the choices blocks on it with Wait. When this is the first launch and
 		/// userchoices.xml is absent, it returns before Init, so no load is started.
 		/// </summary>
-		public OobeInfo(bool reloadIfEmpty = false, bool bDebugOOOBEFile = false)
+		public OobeInfo(bool reloadIfEmpty = false, bool bDebugOOBEFile = false)
 		{
-			mIsDebug = bDebugOOOBEFile;
+			mIsDebug = bDebugOOBEFile;
 			_mReloadIfEmpty = reloadIfEmpty;
 			_xmlChoices = null;
 
@@ -643,7 +643,7 @@ namespace CalnoNia.EvritraOOBE
 			});
 			return await _initOobeInfoTask;
 		}
-		public bool OOBInfoXmlFileExists()
+		public bool OOBEInfoXmlFileExists()
 		{
 			return File.Exists(UserOOBEXmlFile);
 		}
@@ -786,7 +786,7 @@ namespace CalnoNia.EvritraOOBE
 			bool isSucceed = false;
 			try
 			{
-				if (OOBInfoXmlFileExists() && UserChoicesXMLExists())
+				if (OOBEInfoXmlFileExists() && UserChoicesXMLExists())
 				{
 					_xmlChoices = new XmlDocument();
 					using (XmlTextReader reader = new XmlTextReader(UserChoicesXMLFile))
@@ -924,7 +924,7 @@ namespace CalnoNia.EvritraOOBE
 
 			return false;
 		}
-		private void SetXmlChoiseValue(string strname, string strvalue)
+		private void SetXmlChoiceValue(string strname, string strvalue)
 		{
 			if (strname == "register")
 			{
@@ -947,19 +947,19 @@ namespace CalnoNia.EvritraOOBE
 		/// <summary>
 		/// The first value node in the choices file gives the answer. If the matching element in
 		/// oobe.xml has a name attribute, the answer is routed by that name through
-		/// SetXmlChoiseValue into whichever field the name selects, and strCheckbox is left
+		/// SetXmlChoiceValue into whichever field the name selects, and strCheckbox is left
 		/// untouched. Without a name, the answer goes into strCheckbox. Returns false only when no
 		/// value was found or an exception occurred; an exception still copies any value already
 		/// read.
 		/// </summary>
-		private bool AnalyzeXmlValue(XmlDocument xmlInfo, string strInfo, XmlDocument xmlChoise,
-									string strChoise, ref string strCheckbox)
+		private bool AnalyzeXmlValue(XmlDocument xmlInfo, string strInfo, XmlDocument xmlChoices,
+									string strChoice, ref string strCheckbox)
 		{
 			string strname = null;
 			string strvalue = null;
 			try
 			{
-				XmlNodeList xmlNode = xmlChoise.SelectNodes(strChoise);
+				XmlNodeList xmlNode = xmlChoices.SelectNodes(strChoice);
 				if (null != xmlNode)
 				{
 					foreach (XmlNode node in xmlNode)
@@ -996,7 +996,7 @@ namespace CalnoNia.EvritraOOBE
 
 				// Names other than register, news, thirdparty or datacollection are dropped
 				// silently, yet this still returns true.
-				SetXmlChoiseValue(strname, strvalue);
+				SetXmlChoiceValue(strname, strvalue);
 				return true;
 
 			}

@@ -124,7 +124,7 @@ namespace CalnoNia.EvritraOOBE
         #endregion
 
         #region DeviceActivated
-        public bool PostDeviceActivedQl(string latency, string mfgdate, string mfgLocation, string preloadDate,
+        public bool PostDeviceActivatedQl(string latency, string mfgdate, string mfgLocation, string preloadDate,
                                         string mfgFreeDiskSpace, string mfgSoftwarePNList, string oSSource,
                                         string oobeDate)
         {
@@ -143,7 +143,7 @@ namespace CalnoNia.EvritraOOBE
         /// Overload with the same event name but fewer tags. strOptInStatus is accepted but not
         /// sent, so the event carries only MfgDate and OOBEDate.
         /// </summary>
-        public bool PostDeviceActivedQl(string mfgdate, string strOptInStatus, string oobeDate)
+        public bool PostDeviceActivatedQl(string mfgdate, string strOptInStatus, string oobeDate)
         {
             Dictionary<string, string> tags = new Dictionary<string, string>();
             tags.Add("MfgDate", mfgdate);

@@ -109,7 +109,7 @@ namespace CalnoNia.EvritraOOBE
 		public const string REGISTRYKEYDEBUG = @"Debug";
 		public const string REGISTRYKEYISALREADYRUNTODAY = @"IsAlreadyRunToday";
 		public const string REGISTRYKEYMACHINEINFOPART = @"MFGPART";
-		public const string REGISTRYKEYMACHINEINFOANDITDATE = @"AuditDate";
+		public const string REGISTRYKEYMACHINEINFOAUDITDATE = @"AuditDate";
 		public const string REGISTRYKEYMACHINEINFOMFGLOC = @"MFGLOC";
 		public const string REGISTRYKEYMACHINEINFOMFGDATE = @"MFGDATE";
 		public const string REGISTRYKEYMACHINEINFOCSUP = @"CSUP";

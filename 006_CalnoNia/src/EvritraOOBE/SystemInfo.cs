@@ -49,7 +49,7 @@ namespace CalnoNia.EvritraOOBE
                 Locale = CultureInfo.CurrentCulture.TwoLetterISOLanguageName;
 
                 Location = SafeNativeMethods.GetLocationFriendlyName();
-                LoationGeoId = SafeNativeMethods.GetLocationGeoIDToString();
+                LocationGeoId = SafeNativeMethods.GetLocationGeoIDToString();
                 var oobeAssembly = Assembly.GetExecutingAssembly();
                 OobeVersion = oobeAssembly != null ? oobeAssembly.GetName().Version.ToString() : string.Empty;
                 Os = "Windows 10";
@@ -127,7 +127,7 @@ namespace CalnoNia.EvritraOOBE
 
         public string Location { get; private set; }
 
-        public string LoationGeoId { get; private set; }
+        public string LocationGeoId { get; private set; }
 
         public string DeviceId { get; private set; }
 

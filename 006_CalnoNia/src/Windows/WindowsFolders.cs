@@ -11,7 +11,7 @@ namespace CalnoNia.Windows
         /// <summary>
         /// Finding either folder under ProgramData counts as an older installation.
         /// </summary>
-        public static bool HasLegacyInsllation() => VerifyEvritraAuthenticationAddinInstalled() || VerifyEvritraImcPluginInstalled();
+        public static bool HasLegacyInstallation() => VerifyEvritraAuthenticationAddinInstalled() || VerifyEvritraImcPluginInstalled();
 
         private static bool VerifyEvritraAuthenticationAddinInstalled()
         {

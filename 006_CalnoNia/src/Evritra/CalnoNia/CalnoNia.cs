@@ -25,7 +25,7 @@ namespace Evritra.CalnoNia
         {
             // The delay runs before the host invoker is set, so nothing can be logged through the
             // host during the wait.
-            WaiToStart();
+            WaitToStart();
             _pluginHostInvoker = Logger.SetPluginHostInvoker(pluginHost);
             PluginState.GetInstance().Init(_pluginHostInvoker);
             MetricsLogger.SetPluginHostInvoker(pluginHost);
@@ -51,7 +51,7 @@ namespace Evritra.CalnoNia
 
             // Either older authentication folders or older registry keys are enough to skip all
             // work.
-            if (WindowsFolders.HasLegacyInsllation() || WindowsRegistry.HasLegacyRegistry())
+            if (WindowsFolders.HasLegacyInstallation() || WindowsRegistry.HasLegacyRegistry())
             {
                 _pluginHostInvoker.LogMessage(0, "Legacy installation/registry detected. No actions were taken.");
             }
@@ -103,7 +103,7 @@ namespace Evritra.CalnoNia
             Logger.Info("Stop message received");
         }
 
-        private void WaiToStart()
+        private void WaitToStart()
         {
             Thread.Sleep(startTime);
         }
