@@ -66,7 +66,7 @@ namespace CalnoNia
                 TrustStatus trustStatus = xMLFileValidator.GetTrustStatus(ConfigFileName);
                 // Only a trust status of zero lets the file be read. Any other status keeps the
                 // default URL.
-                if (trustStatus != 0)
+                if (trustStatus != TrustStatus.TRUST_E_SUCCESS)
                 {
                     Logger.Warn(string.Format("Plugin config file validation failed! Trust status:{0}", trustStatus));
                     return;
