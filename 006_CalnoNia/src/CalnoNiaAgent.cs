@@ -355,10 +355,10 @@ namespace CalnoNia
                     // then the version is not recorded.
                     _oobePlug.OpenMySoftwarePage(isFirstRun).Wait();
 
-                    string allVersion = SystemInfo.GetInstance().OobeVersion;
+                    string version = SystemInfo.GetInstance().OobeVersion;
                     // Writing the version is the last step, so it is skipped if any earlier step
                     // throws.
-                    RegistryAccessEx.SetRegistryValueInOOBE("Version", allVersion);
+                    RegistryAccessEx.SetRegistryValueInOOBE("Version", version);
                 }
                 catch (Exception ex)
                 {

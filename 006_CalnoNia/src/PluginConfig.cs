@@ -62,8 +62,8 @@ namespace CalnoNia
                 PluginConfigDto pluginConfigDTO = null;
 
                 #region Validate plugin config file.
-                XMLFileValidator xMLFileValidator = new XMLFileValidator();
-                TrustStatus trustStatus = xMLFileValidator.GetTrustStatus(ConfigFileName);
+                XMLFileValidator xmlFileValidator = new XMLFileValidator();
+                TrustStatus trustStatus = xmlFileValidator.GetTrustStatus(ConfigFileName);
                 // Only a trust status of zero lets the file be read. Any other status keeps the
                 // default URL.
                 if (trustStatus != TrustStatus.TRUST_E_SUCCESS)
@@ -106,9 +106,9 @@ namespace CalnoNia
                     if (_settings != null)
                     {
                         PluginSettings = new Dictionary<string, string>();
-                        foreach (Setting task in _settings)
+                        foreach (Setting setting in _settings)
                         {
-                            PluginSettings[task.Key] = task.Value;
+                            PluginSettings[setting.Key] = setting.Value;
                         }
                     }
                 }

@@ -17,11 +17,11 @@ namespace CalnoNia
         {
             // Only the first prepared record (the power-mode event) is logged; the battery event
             // is built but never sent.
-            ItemEvent _itemEvent = PrepareData()[0];
+            ItemEvent itemEvent = PrepareData()[0];
             EventDataLogging eventDataLogging = EventDataLogging.NewEventDataLogging();
-            // The event is passed by ref, so LogItemEvent may modify or replace _itemEvent; the
+            // The event is passed by ref, so LogItemEvent may modify or replace itemEvent; the
             // local copy is not used again afterwards here.
-            eventDataLogging.LogItemEvent(ref _itemEvent);
+            eventDataLogging.LogItemEvent(ref itemEvent);
         }
 
         /// <summary>

@@ -33,10 +33,10 @@ namespace CalnoNia.ContractHandlers
 
         public bool GetCapability(String inputJson, out String outputJson)
         {
-            bool bRet_ = false;
+            bool isSuccess = false;
             // The tick count serves only as a loose id to pair log lines, and it is not unique.
-            string sCurtID_ = Environment.TickCount.ToString();
-            Logger.Info(String.Format("ID:"+sCurtID_+" GetCapability entry..."));
+            string callId = Environment.TickCount.ToString();
+            Logger.Info(String.Format("ID:"+callId+" GetCapability entry..."));
             try
             {
                 CapabilityResponse retResult = new CapabilityResponse();
@@ -56,7 +56,7 @@ namespace CalnoNia.ContractHandlers
                 retResult.List[0].Capabilities[2].Value = _oobePlug.IsDoneToRegisterAction(false);
                 outputJson = retResult.ToJson();
 
-                bRet_ = true;
+                isSuccess = true;
             }
             catch(Exception ex)
             {
@@ -66,16 +66,16 @@ namespace CalnoNia.ContractHandlers
                 };
                 outputJson = jo.ToString();
             }
-            return bRet_;
+            return isSuccess;
         }
 
         public bool GetRegistrationStatus(String inputJson, out String outputJson)
         {
-            bool bRet_ = false;
+            bool isSuccess = false;
             // Gives the out parameter a value even before the try block runs.
             outputJson = "{}";
-            string sCurtID_ = Environment.TickCount.ToString();
-            Logger.Info(String.Format("ID:" + sCurtID_ + " GetCapability entry..."));
+            string callId = Environment.TickCount.ToString();
+            Logger.Info(String.Format("ID:" + callId + " GetCapability entry..."));
             try
             {
                 SystemRegistrationResponse retResult = new SystemRegistrationResponse();
@@ -94,7 +94,7 @@ namespace CalnoNia.ContractHandlers
                 retResult.List[0].Settings[2].Value = "true";
                 outputJson = retResult.ToJson();
 
-                bRet_ = true;
+                isSuccess = true;
             }
             catch (Exception ex)
             {
@@ -104,14 +104,14 @@ namespace CalnoNia.ContractHandlers
                 };
                 outputJson = jo.ToString();
             }
-            return bRet_;
+            return isSuccess;
         }
 
         public bool DoRegistration(String inputJson, out String outputJson)
         {
-            bool bRet_ = false;
-            string sCurtID_ = Environment.TickCount.ToString();
-            Logger.Info(String.Format("ID:" + sCurtID_ + " DoRegistration entry..."));
+            bool isSuccess = false;
+            string callId = Environment.TickCount.ToString();
+            Logger.Info(String.Format("ID:" + callId + " DoRegistration entry..."));
             try
             {
                 // Returns true whenever the agent run ends, because RunOOBEPluginAgent absorbs its
@@ -119,7 +119,7 @@ namespace CalnoNia.ContractHandlers
                 outputJson = "Do System Registration Action";
                 EventDispatcher.RunOOBEPluginAgent();
                 
-                bRet_ = true;
+                isSuccess = true;
             }
             catch (Exception ex)
             {
@@ -129,15 +129,15 @@ namespace CalnoNia.ContractHandlers
                 };
                 outputJson = jo.ToString();
             }
-            return bRet_;
+            return isSuccess;
         }
 
         public bool GetOobeStatus(String inputJson, out String outputJson)
         {
-            bool bRet_ = false;
+            bool isSuccess = false;
             outputJson = "{}";
-            string sCurtID_ = Environment.TickCount.ToString();
-            Logger.Info(String.Format("ID:" + sCurtID_ + " GetCapability entry..."));
+            string callId = Environment.TickCount.ToString();
+            Logger.Info(String.Format("ID:" + callId + " GetCapability entry..."));
             try
             {
                 OOBEDataResponse retResult = new OOBEDataResponse();
@@ -158,7 +158,7 @@ namespace CalnoNia.ContractHandlers
 
                 outputJson = retResult.ToJson();
 
-                bRet_ = true;
+                isSuccess = true;
             }
             catch (Exception ex)
             {
@@ -168,7 +168,7 @@ namespace CalnoNia.ContractHandlers
                 };
                 outputJson = jo.ToString();
             }
-            return bRet_;
+            return isSuccess;
         }
     }
 }

@@ -1075,8 +1075,8 @@ namespace CalnoNia.EvritraOOBE
             try
             {
                 // The value is 1-based: a first boot today reports "1".
-                int s = _mDate.GetDaysSinceFirstBoot() + 1;
-                string days = s.ToString();
+                int dayNumber = _mDate.GetDaysSinceFirstBoot() + 1;
+                string days = dayNumber.ToString();
                 string lidAccountType = IsLiveIDAccount() ? "liveid" : "local";
                 string evritraIdResult = OobeInfo.GetMetrics_Checkbox_Result(_oobeInfo.UserChoice_Checkbox_LID);
                 string regIDResult = evritraIdResult;
@@ -1120,7 +1120,7 @@ namespace CalnoNia.EvritraOOBE
             Logger.Info("PostRegistrationCompleteMetric()...");
             try
             {
-                int s = _mDate.GetDaysSinceFirstBoot() + 1;
+                int dayNumber = _mDate.GetDaysSinceFirstBoot() + 1;
                 string registrationId = "failure";
                 if (_evritraIdData.IsResponseResultSuccessRegistration())
                 {
@@ -1136,7 +1136,7 @@ namespace CalnoNia.EvritraOOBE
                     {
                         registrationId = "already exists";
                     }
-                    else if (_evritraIdData.IsResponseResultErrorRegistration() && (s >= 90))
+                    else if (_evritraIdData.IsResponseResultErrorRegistration() && (dayNumber >= 90))
                     {
                         registrationId = "timeout";
                     }
@@ -1370,15 +1370,15 @@ namespace CalnoNia.EvritraOOBE
                 source = "shrinkwrap";
             }
 
-            string Type = "upgrade";
+            string installType = "upgrade";
             //first run minimum oobe package was install successfully the first time
             //plugin will record the first run
             if (RegistryAccessEx.IsCheckPluginFirstRun())
-                Type = "firstinstall";
+                installType = "firstinstall";
 
             string oobeDate = _mDate.GetOOBEDate();
 
-            OobeMetricsEx.GetInstance().PostOOBEPluginUpdateQl(fromVersion, blobFileState, auditDate, source, Type, oobeDate);
+            OobeMetricsEx.GetInstance().PostOOBEPluginUpdateQl(fromVersion, blobFileState, auditDate, source, installType, oobeDate);
 
             // The current version is stored only after posting, which stops
             // CheckIsSendOOBEPluginUpdated from posting again for this version.

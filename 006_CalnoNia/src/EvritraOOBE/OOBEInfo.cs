@@ -959,29 +959,29 @@ namespace CalnoNia.EvritraOOBE
 			string strvalue = null;
 			try
 			{
-				XmlNodeList xmlNode = xmlChoices.SelectNodes(strChoice);
-				if (null != xmlNode)
+				XmlNodeList xmlNodeList = xmlChoices.SelectNodes(strChoice);
+				if (null != xmlNodeList)
 				{
-					foreach (XmlNode node in xmlNode)
+					foreach (XmlNode node in xmlNodeList)
 					{
 						strvalue = node.InnerText;
 						break;
 					}
 				}
-				xmlNode = null;
+				xmlNodeList = null;
 
-				xmlNode = xmlInfo.SelectNodes(strInfo);
-				if (null != xmlNode)
+				xmlNodeList = xmlInfo.SelectNodes(strInfo);
+				if (null != xmlNodeList)
 				{
-					foreach (XmlNode node in xmlNode)
+					foreach (XmlNode node in xmlNodeList)
 					{
 						XmlElement xmlEle = (XmlElement)node;
 						strname = xmlEle.GetAttribute("name");
 						break;
 					}
 				}
-				xmlNode = null;
-				PluginState.GetInstance().LogMessage(LogLevel.INFO, string.Format("xmlist was unloaded successfuly. [{0}]", xmlNode));
+				xmlNodeList = null;
+				PluginState.GetInstance().LogMessage(LogLevel.INFO, string.Format("xmlist was unloaded successfuly. [{0}]", xmlNodeList));
 
 				if (string.IsNullOrEmpty(strname) || string.IsNullOrEmpty(strvalue))
 				{

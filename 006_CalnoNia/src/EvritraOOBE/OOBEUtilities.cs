@@ -300,11 +300,11 @@ namespace CalnoNia.EvritraOOBE
                 SetRegistryValueInOOBE("FromVersion", "neverinstalled");
                 return bRet;
             }
-            string[] one_value = { "UserChoice_CheckboxDataCollection", "UserChoice_CheckboxLID", "UserChoice_CheckboxMarkOpt",
+            string[] valueNames = { "UserChoice_CheckboxDataCollection", "UserChoice_CheckboxLID", "UserChoice_CheckboxMarkOpt",
                                             "UserChoice_CheckboxProtectStuff", "Version"};
             // Only these five values are carried over from the top-level key. The SysInfo subkey
             // below is copied whole because null is passed as the value list.
-            bRet = Registry.USERS.Copy(oobeInfo, OOBEKey, Registry.HKLM, one_value);
+            bRet = Registry.USERS.Copy(oobeInfo, OOBEKey, Registry.HKLM, valueNames);
 
             oobeInfo += "\\SysInfo";
             if (!Registry.USERS.IsExist(oobeInfo)) { return bRet; }
@@ -502,20 +502,20 @@ namespace CalnoNia.EvritraOOBE
         public static bool IsCheckWin10Preload()
         {
             //check it's a windows 10 evritra preload pc.
-            List<string> m = new List<string>() { "CSUP", "MFGPART", "MFGLOC", "MFGDATE",
+            List<string> valueNames = new List<string>() { "CSUP", "MFGPART", "MFGLOC", "MFGDATE",
                                                         "PFS", "PBRRF", "PBRRT"
             };
             if (OobeInfo.IsArm64())
             {
-                m.Add("AuditDate");
-                m.Add("MTM");
+                valueNames.Add("AuditDate");
+                valueNames.Add("MTM");
             }
 
             bool bCheck = false;
-            foreach (string key in m)
+            foreach (string key in valueNames)
             {
-                object objVale = ReadRegistryFromMachineInfo(key);
-                if (objVale != null)
+                object value = ReadRegistryFromMachineInfo(key);
+                if (value != null)
                 {
                     bCheck = true;
                     break;
