@@ -36,7 +36,7 @@ namespace CalnoNia.ContractHandlers
             bool isSuccess = false;
             // The tick count serves only as a loose id to pair log lines, and it is not unique.
             string callId = Environment.TickCount.ToString();
-            Logger.Info(String.Format("ID:"+callId+" GetCapability entry..."));
+            Logger.Info("ID:"+callId+" GetCapability entry...");
             try
             {
                 CapabilityResponse retResult = new CapabilityResponse();
@@ -75,7 +75,7 @@ namespace CalnoNia.ContractHandlers
             // Gives the out parameter a value even before the try block runs.
             outputJson = "{}";
             string callId = Environment.TickCount.ToString();
-            Logger.Info(String.Format("ID:" + callId + " GetCapability entry..."));
+            Logger.Info("ID:" + callId + " GetCapability entry...");
             try
             {
                 SystemRegistrationResponse retResult = new SystemRegistrationResponse();
@@ -111,7 +111,7 @@ namespace CalnoNia.ContractHandlers
         {
             bool isSuccess = false;
             string callId = Environment.TickCount.ToString();
-            Logger.Info(String.Format("ID:" + callId + " DoRegistration entry..."));
+            Logger.Info("ID:" + callId + " DoRegistration entry...");
             try
             {
                 // Returns true whenever the agent run ends, because RunOOBEPluginAgent absorbs its
@@ -137,7 +137,7 @@ namespace CalnoNia.ContractHandlers
             bool isSuccess = false;
             outputJson = "{}";
             string callId = Environment.TickCount.ToString();
-            Logger.Info(String.Format("ID:" + callId + " GetCapability entry..."));
+            Logger.Info("ID:" + callId + " GetCapability entry...");
             try
             {
                 OOBEDataResponse retResult = new OOBEDataResponse();

@@ -272,8 +272,7 @@ namespace CalnoNia.EvritraOOBE
 				try
 				{
 					var content = File.ReadAllText(filePath);
-					var foobePageVersion = JsonConvert.DeserializeObject<OobePageVersion>(content);
-					return foobePageVersion;
+					return JsonConvert.DeserializeObject<OobePageVersion>(content);
 				}
 				catch (Exception ex)
 				{

@@ -72,8 +72,7 @@ namespace CalnoNia.EvritraOOBE
         public static int GetLocationGeoID()
         {
             // The nation-level GEO ID of the current user, as the native call returns it.
-            int locationInt = GetUserGeoID(GEO_CLASS_NATION);
-            return locationInt;
+            return GetUserGeoID(GEO_CLASS_NATION);
         }
 
         /// <summary>
