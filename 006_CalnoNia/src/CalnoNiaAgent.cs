@@ -272,7 +272,7 @@ namespace CalnoNia
             }
             catch (Exception ex)
             {
-                Logger.Info("SendMetricsData, exception=" + ex.Message.ToString());
+                Logger.Info("SendMetricsData, exception=" + ex.Message);
             }
 
             try
@@ -362,7 +362,7 @@ namespace CalnoNia
                 }
                 catch (Exception ex)
                 {
-                    Logger.Error("DoOOBEProcess Exception=" + ex.Message.ToString());
+                    Logger.Error("DoOOBEProcess Exception=" + ex.Message);
                 }
             }
         }
@@ -411,7 +411,7 @@ namespace CalnoNia
                 }
                 catch (Exception ex)
                 {
-                    Logger.Error("Write file Exception=" + ex.Message.ToString());
+                    Logger.Error("Write file Exception=" + ex.Message);
                 }
             }
 

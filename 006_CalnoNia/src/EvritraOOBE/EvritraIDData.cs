@@ -192,7 +192,7 @@ namespace CalnoNia.EvritraOOBE
             }
             catch (Exception e)
             {
-                Logger.Info("Build query parameter, exception=" + e.Message.ToString());
+                Logger.Info("Build query parameter, exception=" + e.Message);
             }
             return strQuery;
         }
@@ -289,7 +289,7 @@ namespace CalnoNia.EvritraOOBE
             }
             catch (XmlException ex)
             {
-                Logger.Warn("Response xml error, " + ex.Message.ToString());
+                Logger.Warn("Response xml error, " + ex.Message);
 
                  // The fallbacks work on the untouched original reply, newlines included. Each one
                  // keeps the edits made by the ones before it, because they all rewrite
@@ -348,7 +348,7 @@ namespace CalnoNia.EvritraOOBE
                     }
                     catch (Exception ex4)
                     {
-                        Logger.Warn("Response xml ex4, " + ex4.Message.ToString());
+                        Logger.Warn("Response xml ex4, " + ex4.Message);
                         string strEx2 = ex2.ToString();
                         try
                         {
@@ -370,18 +370,18 @@ namespace CalnoNia.EvritraOOBE
                         }
                         catch (XmlException ex3)
                         {
-                            Logger.Warn("Response xml ex4, " + ex3.Message.ToString());
+                            Logger.Warn("Response xml ex4, " + ex3.Message);
                         }
                     }
                 }
                 catch (Exception ex_o)
                 {
-                    Logger.Warn("Response xml exception 5=, " + ex_o.Message.ToString());
+                    Logger.Warn("Response xml exception 5=, " + ex_o.Message);
                 }
             }
             catch (Exception ex5)
             {
-                Logger.Warn("Response xml exception 6=, " + ex5.Message.ToString());
+                Logger.Warn("Response xml exception 6=, " + ex5.Message);
             }
 
             // Every XPath below is absolute from QueryResponse. A different root element makes
@@ -429,7 +429,7 @@ namespace CalnoNia.EvritraOOBE
                 }
                 catch (Exception ex)
                 {
-                    Logger.Error(ex.Message.ToString());
+                    Logger.Error(ex.Message);
                 }
             }
             else
@@ -612,7 +612,7 @@ namespace CalnoNia.EvritraOOBE
             }
             catch (Exception e)
             {
-                Logger.Error("Exception=" + e.Message.ToString());
+                Logger.Error("Exception=" + e.Message);
             }
         }
 
@@ -634,7 +634,7 @@ namespace CalnoNia.EvritraOOBE
             }
             catch (Exception e)
             {
-                Logger.Error("Exception=" + e.Message.ToString());
+                Logger.Error("Exception=" + e.Message);
             }
         }
 
@@ -668,7 +668,7 @@ namespace CalnoNia.EvritraOOBE
             }
             catch (Exception e)
             {
-                Logger.Error("Exception=" + e.Message.ToString());
+                Logger.Error("Exception=" + e.Message);
             }
 
             if (valueResult)

@@ -549,7 +549,7 @@ namespace CalnoNia.EvritraOOBE
             }
             catch (Exception ex)
             {
-                Logger.Error("TryFixSNMtmInEmptyInEarlierRelease(), exception=" + ex.Message.ToString());
+                Logger.Error("TryFixSNMtmInEmptyInEarlierRelease(), exception=" + ex.Message);
             }
             return isSuccess;
         }
@@ -930,7 +930,7 @@ namespace CalnoNia.EvritraOOBE
             }
             catch (Exception ex)
             {
-                Logger.Error("CheckCTO(), exception=" + ex.Message.ToString());
+                Logger.Error("CheckCTO(), exception=" + ex.Message);
             }
             Logger.Info("CheckCTO(), isCTO=" + isCTO.ToString());
             return isCTO;
@@ -972,7 +972,7 @@ namespace CalnoNia.EvritraOOBE
             }
             catch (Exception ex)
             {
-                Logger.Error("GetResultForXmlFileToLID(), exception=" + ex.Message.ToString());
+                Logger.Error("GetResultForXmlFileToLID(), exception=" + ex.Message);
             }
             return bRet;
         }
@@ -990,7 +990,7 @@ namespace CalnoNia.EvritraOOBE
             }
             catch (Exception ex)
             {
-                Logger.Error("GetResultForXmlFileToLID(), exception=" + ex.Message.ToString());
+                Logger.Error("GetResultForXmlFileToLID(), exception=" + ex.Message);
             }
             return bRet;
         }
@@ -1111,7 +1111,7 @@ namespace CalnoNia.EvritraOOBE
             }
             catch (Exception ex)
             {
-                Logger.Info("PostFirstBootCompleteMetric, exception:" + ex.Message.ToString());
+                Logger.Info("PostFirstBootCompleteMetric, exception:" + ex.Message);
             }
         }
 
@@ -1161,7 +1161,7 @@ namespace CalnoNia.EvritraOOBE
             }
             catch (Exception ex)
             {
-                Logger.Info("PostRegistrationCompleteMetric, exception:" + ex.Message.ToString());
+                Logger.Info("PostRegistrationCompleteMetric, exception:" + ex.Message);
             }
         }
 
@@ -1201,7 +1201,7 @@ namespace CalnoNia.EvritraOOBE
             }
             catch (Exception ex)
             {
-                Logger.Info("PostEvritraIDCompleteMetric, exception:" + ex.Message.ToString());
+                Logger.Info("PostEvritraIDCompleteMetric, exception:" + ex.Message);
             }
         }
 
@@ -1286,7 +1286,7 @@ namespace CalnoNia.EvritraOOBE
             }
             catch (Exception ex)
             {
-                Logger.Info("PostDeviceActivated, exception:" + ex.Message.ToString());
+                Logger.Info("PostDeviceActivated, exception:" + ex.Message);
             }
         }
 
@@ -1324,7 +1324,7 @@ namespace CalnoNia.EvritraOOBE
                 catch (Exception ex)
                 {
                     auditDate = "empty";
-                    Logger.Info("PostDeviceActivated, exception:" + ex.Message.ToString());
+                    Logger.Info("PostDeviceActivated, exception:" + ex.Message);
                 }
             }
 

@@ -753,12 +753,12 @@ namespace CalnoNia.EvritraOOBE
 					binData = File.ReadAllBytes(tempFile);
 					GC.Collect();
 					GC.WaitForPendingFinalizers();
-					Logger.Info("Success to read blob data. file name=" + filename.ToString());
+					Logger.Info("Success to read blob data. file name=" + filename);
 				}
 			}
             catch (Exception e)
             {
-				Logger.Error("ReadBlobData, " + e.Message.ToString());
+				Logger.Error("ReadBlobData, " + e.Message);
             }
 			finally
 			{

@@ -136,12 +136,12 @@ namespace CalnoNia.EvritraOOBE
                                 requestWriter.Write(xml_string);
                             }
                         }
-                        catch (Exception ex) { Logger.Error(ex.Message.ToString()); }
+                        catch (Exception ex) { Logger.Error(ex.Message); }
                         finally
                         {
                             try
                             { if (requestWriter != null) requestWriter.Close(); }
-                            catch (Exception ex) { Logger.Error(ex.Message.ToString()); }
+                            catch (Exception ex) { Logger.Error(ex.Message); }
                             finally
                             {
                                 requestWriter = null;
@@ -163,7 +163,7 @@ namespace CalnoNia.EvritraOOBE
                         // carries the status code and body, so those are recorded instead of being
                         // lost.
                         response = we.Response as HttpWebResponse;
-                        Logger.Error(we.Message.ToString());
+                        Logger.Error(we.Message);
                     }
                     catch { response = null; }
                     finally
@@ -183,12 +183,12 @@ namespace CalnoNia.EvritraOOBE
                                         _response = responseReader.ReadToEnd();
                                     }
                                 }
-                                catch (Exception ex) { Logger.Error(ex.Message.ToString()); }
+                                catch (Exception ex) { Logger.Error(ex.Message); }
                                 finally
                                 {
                                     try
                                     { if (responseReader != null) responseReader.Close(); }
-                                    catch (Exception ex) { Logger.Error(ex.Message.ToString()); }
+                                    catch (Exception ex) { Logger.Error(ex.Message); }
                                     finally
                                     {
                                         responseReader = null;
@@ -201,7 +201,7 @@ namespace CalnoNia.EvritraOOBE
                                 _status = HttpStatusCode.Unused;
                             }
                         }
-                        catch (Exception ex) { Logger.Error(ex.Message.ToString()); }
+                        catch (Exception ex) { Logger.Error(ex.Message); }
                     }
                 }
             }
@@ -572,7 +572,7 @@ namespace CalnoNia.EvritraOOBE
             }
             catch (Exception ex)
             {
-                Logger.Error("Exception=" + ex.Message.ToString());
+                Logger.Error("Exception=" + ex.Message);
             }
             return bRet;
         }
@@ -590,7 +590,7 @@ namespace CalnoNia.EvritraOOBE
             }
             catch (Exception ex)
             {
-                Logger.Error("Exception=" + ex.Message.ToString());
+                Logger.Error("Exception=" + ex.Message);
             }
             return bRet;
         }
@@ -612,7 +612,7 @@ namespace CalnoNia.EvritraOOBE
             }
             catch (Exception ex)
             {
-                Logger.Error("Exception=" + ex.Message.ToString());
+                Logger.Error("Exception=" + ex.Message);
             }
             return bRet;
         }

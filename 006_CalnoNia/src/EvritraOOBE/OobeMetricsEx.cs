@@ -35,7 +35,7 @@ namespace CalnoNia.EvritraOOBE
             }
             catch (Exception e)
             {
-                Logger.Error("OOBEMetricsEx(), exception=" + e.Message.ToString());
+                Logger.Error("OOBEMetricsEx(), exception=" + e.Message);
             }
         }
         /// <summary>
