@@ -210,7 +210,7 @@ namespace CalnoNia
                     }
                     else
                     {
-                        Logger.Info("xml=" + System.Environment.NewLine + xml);
+                        Logger.Info("xml=" + Environment.NewLine + xml);
                         // The two targets are written separately, and each has its own success
                         // flag so that a retry redoes only the copy that failed.
                         bool result = Write(strFilePathLID, xml);
@@ -299,7 +299,7 @@ namespace CalnoNia
                 }
                 else
                 {
-                    Logger.Info("xml=" + System.Environment.NewLine + xml);
+                    Logger.Info("xml=" + Environment.NewLine + xml);
                 }
 
                 String path = Path.Combine(CurrentUserDirectory.Instance.GetLIDUapLocalStateDir(), "OOBERegistationStatus.xml");

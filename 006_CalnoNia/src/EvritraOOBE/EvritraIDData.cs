@@ -826,7 +826,7 @@ namespace CalnoNia.EvritraOOBE
             SetAPILang();
             _source = "windows:evritra_ecs:OobeAuthUDCPlugin:" + SystemInfo.GetInstance().OobeVersion;
             _deviceidtype = SystemInfo.GetInstance().Family;
-            _deviceid = System.Guid.NewGuid().ToString("N");
+            _deviceid = Guid.NewGuid().ToString("N");
             _realdeviceid = SystemInfo.GetInstance().DeviceId;
             _model = SystemInfo.GetInstance().ModelNumber;
             _serial = SystemInfo.GetInstance().SerialNumber;
@@ -909,7 +909,7 @@ namespace CalnoNia.EvritraOOBE
         /// </summary>
         private void SetAPILang()
         {
-            string locale = System.Globalization.CultureInfo.CurrentUICulture.Name.ToLower();
+            string locale = CultureInfo.CurrentUICulture.Name.ToLower();
             if (!String.IsNullOrEmpty(locale))
             {
                 for (int i = 0; i < LANGMAX; ++i)

@@ -123,7 +123,7 @@ namespace CalnoNia.EvritraOOBE
                         {
                             // This sets a process-wide callback, so it affects every later HTTPS
                             // request in the process, not just this one.
-                            System.Net.ServicePointManager.ServerCertificateValidationCallback
+                            ServicePointManager.ServerCertificateValidationCallback
                             = (sender, certificate, chain, sslPolicyErrors) => sslPolicyErrors == System.Net.Security.SslPolicyErrors.None;
                             request.ContentType = "application/x-www-form-urlencoded";
                         }
@@ -157,7 +157,7 @@ namespace CalnoNia.EvritraOOBE
                     {
                         response = request.GetResponse() as HttpWebResponse;
                     }
-                    catch (System.Net.WebException we)
+                    catch (WebException we)
                     {
                         // An HTTP error status arrives as a WebException; its Response still
                         // carries the status code and body, so those are recorded instead of being
@@ -237,7 +237,7 @@ namespace CalnoNia.EvritraOOBE
         private bool StringIsXML(string s)
         {
             // "<" has no letter case, so the ignore-case flag has no effect on this test.
-            if ((s != null) && (s.StartsWith("<", true, System.Globalization.CultureInfo.InvariantCulture)))
+            if ((s != null) && (s.StartsWith("<", true, CultureInfo.InvariantCulture)))
                 return true;
             return false;
         }
@@ -443,11 +443,11 @@ namespace CalnoNia.EvritraOOBE
                 Registry.HKLM.SetX86(@"SOFTWARE\Evritra\AnonymousMetrics", "OOBEStatus", strValue, RegistryValueKind.String);
 
                 int iVal = 0;
-                if (String.Compare("true", intValue, true, System.Globalization.CultureInfo.InvariantCulture) == 0)
+                if (String.Compare("true", intValue, true, CultureInfo.InvariantCulture) == 0)
                 {
                     iVal = 1;
                 }
-                else if (String.Compare("false", intValue, true, System.Globalization.CultureInfo.InvariantCulture) == 0)
+                else if (String.Compare("false", intValue, true, CultureInfo.InvariantCulture) == 0)
                 {
                     iVal = 0;
                 }
@@ -648,7 +648,7 @@ namespace CalnoNia.EvritraOOBE
         {
             try
             {
-                SetRegistryValueInOOBE(strName, DateTime.Now.ToString("s", System.Globalization.CultureInfo.InvariantCulture));
+                SetRegistryValueInOOBE(strName, DateTime.Now.ToString("s", CultureInfo.InvariantCulture));
             }
             catch
             {

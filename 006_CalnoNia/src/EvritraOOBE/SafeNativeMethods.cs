@@ -57,7 +57,7 @@ namespace CalnoNia.EvritraOOBE
                     {
                         Marshal.FreeHGlobal(ptrBuff);
                         ptrBuff = default(IntPtr);
-                        CalnoNia.PluginState.GetInstance().LogMessage(MessageType.Info, $"pointer was unloaded successfuly. [{ptrBuff}]");
+                        PluginState.GetInstance().LogMessage(MessageType.Info, $"pointer was unloaded successfuly. [{ptrBuff}]");
                     }
                 }
                 catch { }
@@ -101,7 +101,7 @@ namespace CalnoNia.EvritraOOBE
         {
             // The name is resolved in the user's default locale, so the same country can read
             // differently for different users.
-            int locationGeoID = CalnoNia.EvritraOOBE.SafeNativeMethods.GetLocationGeoID();
+            int locationGeoID = GetLocationGeoID();
             return GetGeoFriendlyName(locationGeoID);
         }
 
