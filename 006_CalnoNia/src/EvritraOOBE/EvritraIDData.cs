@@ -81,14 +81,14 @@ namespace CalnoNia.EvritraOOBE
         private string _serial = null;
 
         /// <summary>
-        /// The order matters. EvritraIDData1 sets Info and a default _lang first.
+        /// The order matters. InitializeMembers sets Info and a default _lang first.
         /// EvritraIDInitialize then replaces _lang with Locale_Country whenever Info is non-null,
         /// and replaces the realm if the registry holds one.
         /// </summary>
         public EvritraIdData()
         {
             //Initialize member variables
-            EvritraIDData1();
+            InitializeMembers();
             //Initialize global config
             EvritraIDInitialize();
         }
@@ -117,7 +117,7 @@ namespace CalnoNia.EvritraOOBE
         /// <summary>
         /// When Info is present, _lang becomes Locale + "_" + Country, for example "fr" and "FR"
         /// give "fr_FR". This overrides the value SetAPILang chose. A registry value for the realm
-        /// replaces the default set in EvritraIDData1.
+        /// replaces the default set in InitializeMembers.
         /// </summary>
         public void EvritraIDInitialize()
         {
@@ -819,7 +819,7 @@ namespace CalnoNia.EvritraOOBE
         /// SystemInfo instance and generates a new random 32-hex-digit device id (format "N"), so
         /// each instance sends a different deviceid.
         /// </summary>
-        private void EvritraIDData1()
+        private void InitializeMembers()
         {
             Info = SystemInfo.GetInstance();
             _lang = "en_US";

@@ -523,8 +523,8 @@ namespace CalnoNia.EvritraOOBE
 		public static bool IsArm64()
 		{
 			IntPtr hProcess = Process.GetCurrentProcess().Handle;
-			IsWow64Process2(hProcess, out _, out ushort hNative);
-			return hNative == 0xAA64;
+			IsWow64Process2(hProcess, out _, out ushort nativeMachine);
+			return nativeMachine == 0xAA64;
 		}
 
 		public static bool UserChoicesXMLExists()

@@ -433,21 +433,21 @@ namespace CalnoNia.EvritraOOBE
 
         /// <summary>
         /// Writes OOBEStatus on every call. The anonymous-metrics values are written once per
-        /// machine: when OOBEComplete is 1, Enabled is left as it is. For example intValue "maybe"
+        /// machine: when OOBEComplete is 1, Enabled is left as it is. For example checkboxValue "maybe"
         /// sets only OOBEComplete=1 and leaves Enabled untouched.
         /// </summary>
-        public static bool SetThefourthValueToHKLM(string intValue, string strValue)
+        public static bool SetThefourthValueToHKLM(string checkboxValue, string oobeStatus)
         {
             try
             {
-                Registry.HKLM.SetX86(@"SOFTWARE\Evritra\AnonymousMetrics", "OOBEStatus", strValue, RegistryValueKind.String);
+                Registry.HKLM.SetX86(@"SOFTWARE\Evritra\AnonymousMetrics", "OOBEStatus", oobeStatus, RegistryValueKind.String);
 
                 int iVal = 0;
-                if (String.Compare("true", intValue, true, CultureInfo.InvariantCulture) == 0)
+                if (String.Compare("true", checkboxValue, true, CultureInfo.InvariantCulture) == 0)
                 {
                     iVal = 1;
                 }
-                else if (String.Compare("false", intValue, true, CultureInfo.InvariantCulture) == 0)
+                else if (String.Compare("false", checkboxValue, true, CultureInfo.InvariantCulture) == 0)
                 {
                     iVal = 0;
                 }

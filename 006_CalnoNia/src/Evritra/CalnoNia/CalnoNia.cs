@@ -20,7 +20,7 @@ namespace Evritra.CalnoNia
         /// <summary>
         /// Delay in milliseconds before the plugin does anything: 300000 ms is five minutes.
         /// </summary>
-        private readonly int startTime = 300000;
+        private readonly int _startDelay = 300000;
         public CalnoNia(object pluginHost)
         {
             // The delay runs before the host invoker is set, so nothing can be logged through the
@@ -105,7 +105,7 @@ namespace Evritra.CalnoNia
 
         private void WaitToStart()
         {
-            Thread.Sleep(startTime);
+            Thread.Sleep(_startDelay);
         }
 
         private void StopPlugin()
