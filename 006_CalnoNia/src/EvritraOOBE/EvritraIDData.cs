@@ -273,7 +273,7 @@ namespace CalnoNia.EvritraOOBE
                 {
                     // The raw Result text is kept as a string, and every copy of it is cut out of
                     // the document before loading. This way its content does not have to be
-                    // well-formed for the load to succeed. Line 342 then skips reading Result from
+                    // well-formed for the load to succeed. The parse below then skips reading Result from
                     // the XML.
                     ResponseResultCreatelidaccountResult = match.Groups[1].Value;
                     strModified = strModified.Replace(ResponseResultCreatelidaccountResult, string.Empty);

@@ -457,7 +457,7 @@ namespace CalnoNia.EvritraOOBE
                     return true;
                 }
 
-                // Enabled is seeded when missing, and then set again at 584, because isEnabled
+                // Enabled is seeded when missing, and then set again below, because isEnabled
                 // still holds the earlier null.
                 object isEnabled = Registry.HKLM.GetX86(@"SOFTWARE\Evritra\AnonymousMetrics", "Enabled");
                 if (isEnabled == null)
