@@ -133,7 +133,7 @@ namespace CalnoNia.EvritraOOBE
 	}
 	internal class MetricsData
 	{
-		public string PreloadData;
+		public string PreloadDate;
 		public string MFGDate;
 		public string Latency;
 		public string OOBEDate;
@@ -163,7 +163,7 @@ namespace CalnoNia.EvritraOOBE
 				{
 					DateTime preDate = DateTime.ParseExact(CSUP, "MM-dd-yyyy", System.Globalization.CultureInfo.InvariantCulture);
 					DateTime MFDate = DateTime.ParseExact(mfgDate, "MM-dd-yyyy", System.Globalization.CultureInfo.InvariantCulture);
-					PreloadData = preDate.ToString("yyyy-MM-dd");
+					PreloadDate = preDate.ToString("yyyy-MM-dd");
 					MFGDate = MFDate.ToString("yyyy-MM-dd");
 					DateTime inputOOBEDate = DateTime.ParseExact(OOBEDate, "yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
 					Latency = Math.Abs((inputOOBEDate - MFDate).Days).ToString();

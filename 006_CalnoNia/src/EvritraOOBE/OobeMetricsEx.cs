@@ -171,7 +171,7 @@ namespace CalnoNia.EvritraOOBE
             tags.Add("Latency", metricInfo.Latency);
             tags.Add("MfgDate", metricInfo.MFGDate);
             tags.Add("MfgLocation", metricInfo.MfgLocation);
-            tags.Add("PreloadDate", metricInfo.PreloadData);
+            tags.Add("PreloadDate", metricInfo.PreloadDate);
             return _mMetrics.CallLogEventWaited(_strOOBEPluginUpdate, tags);
         }
         #endregion
