@@ -52,8 +52,7 @@ namespace CalnoNia
                 // yields an empty version.
                 JObject udcDataObject = (JObject)JsonConvert.DeserializeObject(udcData);
                 JToken udcVersionToken = udcDataObject?.SelectToken("version");
-                string udcVersion = udcVersionToken == null ? string.Empty : udcVersionToken.Value<string>();
-                return udcVersion;
+                return udcVersionToken == null ? string.Empty : udcVersionToken.Value<string>();
             }
             return string.Empty;
         }

@@ -910,7 +910,7 @@ namespace CalnoNia.EvritraOOBE
             else
             {
                 ProcessLauncher processLauncher = new ProcessLauncher();
-                Process opProxyProcess = processLauncher.LaunchUserProcess(opProxyProcessPath, processArguments, null);
+                processLauncher.LaunchUserProcess(opProxyProcessPath, processArguments, null);
                 Logger.Info("Launch proxy to open MySoftware.");
             }
         }

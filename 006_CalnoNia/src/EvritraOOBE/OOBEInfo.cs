@@ -75,7 +75,6 @@ namespace CalnoNia.EvritraOOBE
 				string[] allKeys = RegistryAccessEx.ReadSubKeyNamesFromRegistry();
 				if (null != allKeys && 0 != allKeys.Length)
 				{
-					string sid = allKeys[0];
 					isHasLiveID = true;
 				}
 			}
