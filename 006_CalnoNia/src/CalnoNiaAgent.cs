@@ -383,16 +383,16 @@ namespace CalnoNia
         /// Returns true only when text is not null and the file was fully replaced. Both branches
         /// overwrite the file the same way.
         /// </summary>
-        private bool Write(string logFilePath, string text)
+        private bool Write(string filePath, string text)
         {
             bool result = false;
             if (text != null)
             {
                 try
                 {
-                    if (!File.Exists(logFilePath))
+                    if (!File.Exists(filePath))
                     {
-                        using (StreamWriter streamWriter = File.CreateText(logFilePath))
+                        using (StreamWriter streamWriter = File.CreateText(filePath))
                         {
                             streamWriter.WriteLine(text);
                             streamWriter.Close();
@@ -400,7 +400,7 @@ namespace CalnoNia
                     }
                     else
                     {
-                        using (StreamWriter streamWriter = File.CreateText(logFilePath))
+                        using (StreamWriter streamWriter = File.CreateText(filePath))
                         {
                             streamWriter.WriteLine(text);
                             streamWriter.Close();

@@ -209,7 +209,7 @@ namespace CalnoNia.EvritraOOBE
             {
                 // Images whose first boot falls before the cut-off date never resend the blob;
                 // this returns false without reporting metrics.
-                if (CheckIsAllowResendBlob())
+                if (IsFirstBootBeforeCutOff())
                 {
                     return bSucceed;
                 }
@@ -1045,7 +1045,7 @@ namespace CalnoNia.EvritraOOBE
         /// Returns true, meaning "do not resend", for first boots strictly before 2017-03-20. A
         /// missing or unparsable FirstBoot value gives false.
         /// </summary>
-        private bool CheckIsAllowResendBlob()
+        private bool IsFirstBootBeforeCutOff()
         {
             try
             {
